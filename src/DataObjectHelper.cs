@@ -1,0 +1,82 @@
+/*
+ * Wraps drag-and-drop data so that objects which cannot be serialized travel as a small
+ * serializable reference. SetDataNonSerialized parks the object in a static dictionary keyed by
+ * its format and puts only the format string into the data object. GetData unwraps such a
+ * reference back to the stored object and returns any other data unchanged.
+ */
+using System;
+using System.Windows;
+using System.Collections.Generic;
+
+namespace Braveren.AppFramework.WPF
+{   /// <summary>
+    /// This static class helps setting unserializable data through drag and drop.
+    /// </summary>
+    public class DataObjectHelper
+    {
+        /// <summary>
+        /// This method sets none serializable data to the data object.
+        /// This helps when a drop operation happens a target of the same application but not within teh same app domain.
+        /// </summary>
+        /// <param name="dataObject">The target data object.</param>
+        /// <param name="format">The  data format specifier.</param>
+        /// <param name="data">The none serializable object to set.</param>
+        public static void SetDataNonSerialized(System.Windows.IDataObject dataObject, string format, object data) 
+        {
+            dataObject.SetData(format, new SerializableRef(data, format));
+        }
+
+        public static void SetData(System.Windows.IDataObject dataObject, string format, object data)
+        {
+            dataObject.SetData(format, data);
+        }
+
+        public static object GetData(System.Windows.IDataObject dataObject, string format)
+        {
+            object data = dataObject.GetData(format);
+            SerializableRef ref1 = data as SerializableRef;
+            if (ref1 != null)
+            {
+                return ref1.Data;
+            }
+            return data;
+        }
+
+        #region Internal classes
+
+        [Serializable]
+        class SerializableRef
+        {
+            [NonSerialized]
+            static System.Collections.Generic.Dictionary<string, object> _internalData;
+            /// <summary>
+            /// The only instance field, and so the only value that serialization carries.
+            /// </summary>
+            string _dataFormat;
+
+            public object Data
+            {
+                get { return _internalData[_dataFormat]; }
+            }
+
+            public SerializableRef(object dataObject, string dataFormat)
+            {
+                StoreDataObject(dataObject, dataFormat);
+            }
+
+            void StoreDataObject(object dataObject, string dataFormat)
+            {
+                if (_internalData == null)
+                {
+                    _internalData = new Dictionary<string, object>();
+                }
+
+                _internalData[dataFormat] = dataObject;
+                _dataFormat = dataFormat;
+            }
+        }
+
+
+        #endregion
+    }
+}
