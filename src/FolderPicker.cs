@@ -7,7 +7,6 @@
  * SelectedFoldersChanged routed event. The chain runs checkbox binding, then Folder.IsSelected,
  * then LocalFolders.OnFolderPropertyChanged, then FolderPicker.OnLocalFoldersPropertyChanged.
  */
-using Braveren.AppFramework.Tools;
 using System;
 using System.IO;
 using System.Collections.Generic;

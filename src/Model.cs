@@ -95,7 +95,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         public IModel FindModel(Type toSearchFor, Boolean bRecurse)
         {
-            return this.FindModelFrom(this,toSearchFor,bRecurse, 0);
+            return FindModelFrom(this,toSearchFor,bRecurse, 0);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         public IModel FindModel(Type toSearchFor, Boolean bRecurse, int index)
         {
-            return this.FindModelFrom(this,toSearchFor,bRecurse, index);
+            return FindModelFrom(this,toSearchFor,bRecurse, index);
         }
 
         /// <summary>

@@ -5,6 +5,8 @@
  * moves it and marks it active in one call. Item equality uses object.Equals, so reference types
  * without an Equals override compare by identity.
  */
+using Braveren.ObjectModel;
+
 namespace Braveren.AppFramework.WPF
 {
     /// <summary>

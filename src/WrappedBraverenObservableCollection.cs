@@ -254,8 +254,8 @@ namespace Braveren.AppFramework.WPF
                     case NotifyBraverenCollectionChangedAction.Move:
                         args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move,
                                                                     e.NewItems,
-                                                                    e.OldStartingIndex,
-                                                                    e.NewStartingIndex);
+                                                                    e.NewStartingIndex,
+                                                                    e.OldStartingIndex);
                         break;                    
                     case NotifyBraverenCollectionChangedAction.Remove:
                         args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove,
@@ -264,8 +264,8 @@ namespace Braveren.AppFramework.WPF
                         break;
                     case NotifyBraverenCollectionChangedAction.Replace:
                         args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace,
-                                                                    e.OldItems,
-                                                                    e.NewItems);
+                                                                    e.NewItems,
+                                                                    e.OldItems);
                         break;
                     
                 }
@@ -280,7 +280,7 @@ namespace Braveren.AppFramework.WPF
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(sender, e);
+                PropertyChanged(this, e);
             }
         }
         #endregion

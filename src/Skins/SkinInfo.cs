@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using AfBaseTools;
 
 
 namespace Braveren.AppFramework.WPF.Skins

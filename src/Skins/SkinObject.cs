@@ -10,6 +10,7 @@ using System.Reflection;
 using Braveren.AppFramework;
 
 using System.Resources;
+using AfBaseTools;
 
 using System.Windows.Controls;
 
