@@ -102,7 +102,8 @@ namespace Braveren.AppFramework.WPF {
         }
       }
 
-      public object ViewCommandParameter { get; set; }
+      // Held as the CommandParameter, so a click hands it to Execute.
+      public object ViewCommandParameter { get { return CommandParameter; } set { CommandParameter = value; } }
 
       private void AttachToCommand() {
         if (!IsLoaded)
