@@ -583,6 +583,7 @@ namespace Braveren.AppFramework.WPF
 					// clear OntoRoot feedback
 					e.DropFlags &= ~DropFlags.OntoRoot;
 					e.FeedbackDropFlags &= ~DropFlags.OntoRoot;
+					e.DragEventArgs.Effects = DropManager.GetSelfDropEffects(e.DragEventArgs);
 					return true;
 				}
 			}
@@ -617,7 +618,7 @@ namespace Braveren.AppFramework.WPF
 								// copy
 								foreach (object obj in dragItems)
 								{
-									object objToAdd = obj;
+									object objToAdd = CloneListBoxDataItem(obj);
 									targetList.Insert(dropIndex++, objToAdd);
 								}
 							}
@@ -650,6 +651,7 @@ namespace Braveren.AppFramework.WPF
 												targetList.Insert(dropIndex++, obj);
 											}
 										}
+										else ++dropIndex; // already in place
 									}
 									else
 									{

@@ -8,7 +8,10 @@ namespace Braveren.AppFramework.WPF
     {
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonDown(e);
+            // only the innermost item under the mouse takes the click: the ancestor items see it
+            // pass by unhandled and must not select themselves as well
+            if (ItemsControl.ContainerFromElement(this, e.OriginalSource as DependencyObject) == null)
+                base.OnMouseLeftButtonDown(e);
 
             // let other listeners know this item gets hit by the mouse as well
             e.Handled = false;

@@ -579,6 +579,7 @@ namespace Braveren.AppFramework.WPF
 				// If an BraverenTreeView was not set and our ID value is compared okay to the object previous recorded...
 				if (IDValue == this._DragHandleSelfID)
 				{
+					e.DragEventArgs.Effects = DropManager.GetSelfDropEffects(e.DragEventArgs);
 					return true;
 				}
 			}
@@ -645,6 +646,8 @@ namespace Braveren.AppFramework.WPF
                         if (bTreeViewParent == false)
                         {
                             NewIndex = NewNodeItemsSource.ItemContainerGenerator.IndexFromContainer(e.RelatedTarget as DependencyObject);
+                            if (e.DropFlags == DropFlags.BelowChild || e.DropFlags == DropFlags.RightHandChild)
+                                ++NewIndex;
                         }
 
 						// NB: A check, but not strictly necessary since the dragdrop operation will refuse
@@ -664,22 +667,28 @@ namespace Braveren.AppFramework.WPF
 								else
 								{
 									// drop onto another: it's the same item
-									if (NewItemsSource == DragData.Item)
+									if (NewNodeItemsSource.DataContext == DragData.Item)
 										return true;
 								}
 								
 								// remove the old current index.
 								if (CurrentIndex >= 0)
+								{
 									DragData.NodeItemsSource.Remove(DragData.Item);
+									// the removal moved the later items of the same list up by one
+									if (NewItemsSource == DragData.NodeItemsSource && CurrentIndex < NewIndex)
+										--NewIndex;
+								}
 							}
 
-							// Insert the item into the collection where it now lives.
+							// Insert the item (a copy: its clone) into the collection where it now lives.
+							object NewItem = (e.DragEventArgs.Effects == DragDropEffects.Copy) ? this._CloneTreeViewDataItemHandler(DragData.Item) : DragData.Item;
                             if (bTreeViewParent == true)
                             {
-                                NewItemsSource.Add(DragData.Item);
+                                NewItemsSource.Add(NewItem);
                             }
                             else
-                                NewItemsSource.Insert(NewIndex, DragData.Item);
+                                NewItemsSource.Insert(NewIndex, NewItem);
 						}
 
 					}

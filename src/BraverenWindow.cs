@@ -208,7 +208,12 @@ namespace Braveren.AppFramework.WPF
                 }
                 else if (e.LeftButton == MouseButtonState.Pressed)
                 {
-                    DragMove();
+                    // the passive list and tree items leave the click unhandled for dragging
+                    // the item, not the window
+                    DependencyObject source = e.OriginalSource as Visual;
+                    if (VisualTree.FindAssignableParent<BraverenPassiveListBoxItem>(source, true) == null &&
+                        VisualTree.FindAssignableParent<BraverenPassiveTreeViewItem>(source, true) == null)
+                        DragMove();
                 }
             }
         }

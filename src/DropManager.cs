@@ -172,6 +172,18 @@ public class DropManager
 		e.Handled = true;
 	}
 
+	/// <summary>
+	/// Effect of a drop back onto the drag source when it allows both moving and copying:
+	/// Copy with Ctrl held, else Move.
+	/// </summary>
+	internal static DragDropEffects GetSelfDropEffects( DragEventArgs e )
+	{
+		const DragDropEffects moveCopy = DragDropEffects.Move | DragDropEffects.Copy;
+		if ( (e.AllowedEffects & moveCopy) != moveCopy )
+			return e.Effects;
+		return ( (e.KeyStates & DragDropKeyStates.ControlKey) != 0 ) ? DragDropEffects.Copy : DragDropEffects.Move;
+	}
+
 	protected virtual void OnCanDrop( Object sender, DropEventArgs e )
 	{
 		if ( CanDrop != null )

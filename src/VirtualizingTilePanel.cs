@@ -371,6 +371,7 @@ namespace Braveren.AppFramework.WPF
         protected virtual void OnLoaded( Object sender, RoutedEventArgs e )
         {
             Dbg.Traceln( Dbg.Category.Controls, Dbg.Level.Normal, "VirtualizingTilePanel", "Enter OnLoaded()" );
+            UpdateItemsChangeHandler( Items, Items ); // OnUnloaded released it
             RealizeChildrenIfAttached( RenderSize );
             InstallScrollHandlers();
             Dbg.Traceln( Dbg.Category.Controls, Dbg.Level.Info, "VirtualizingTilePanel", "Exit OnLoaded()" );
@@ -1413,7 +1414,7 @@ newBinding.Height = 100;
                     return pad.Index;
             }
 
-            return Items.Count - 1;
+            return Math.Min( itemIndex - offset, Items.Count - 1 );
         }
 
 #endregion
