@@ -260,6 +260,7 @@ namespace Braveren.AppFramework.WPF
         {
             IsAnimating = false;
             SyncBounds();
+            this.Hide();
 
             if (m_CloseOnAnimationEnd)
             {

@@ -87,6 +87,7 @@ namespace Braveren.AppFramework.WPF
     [Flags]
     public enum StandardDialogButtons
     {
+        None = 0,
         Ok = 0x1,
         Cancel = 0x2,
         OkCancel = Ok | Cancel

@@ -210,7 +210,7 @@ namespace Braveren.AppFramework.WPF
             public int y;
         }
         /// <summary>allow this struct to be used to return a MONITORINFO struct as an out parameter to a DllImport function</summary>
-        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
+        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         public class MONITORINFOEX
         {
             public int cbSize;

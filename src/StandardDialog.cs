@@ -7,7 +7,7 @@ using System.ComponentModel;
 namespace Braveren.AppFramework.WPF
 {
     [TemplatePart(Name = "PART_ButtonCancel", Type = typeof(Button))]
-    [TemplatePart(Name = "PART_ButtonOk", Type = typeof(Button))]
+    [TemplatePart(Name = "PART_ButtonOK", Type = typeof(Button))]
 
     public class StandardDialog : BraverenWindow
     {

@@ -270,7 +270,8 @@ namespace Braveren.AppFramework.WPF.Skins
           }
           else
           {
-            _skinTestWindow.Close();
+            if (!_skinTestWindow.IsClosed)
+              _skinTestWindow.Close();
             _skinTestWindow = null;
           }
           OnPropertyChanged("ShowTestWindow");

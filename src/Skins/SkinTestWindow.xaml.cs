@@ -19,7 +19,10 @@ namespace Braveren.AppFramework.WPF.Skins
             InitializeComponent();
         }
 
+        internal bool IsClosed { get; private set; }
+
         private void Window_Closed(object sender, EventArgs e) {
+            IsClosed = true;
             _parent.ShowTestWindow = false;
         }
 
