@@ -36,7 +36,7 @@ namespace Braveren.AppFramework.WPF
         StartEditOnF2 = 0x4,
         StartEditOnEnter = 0x8,
         StartEditOnGotFocus = 0x10,
-        SelectAllOnEditStart = 0x100,
+        SelectTextOnStart = 0x100,
         SetCursorToClickPosition = 0x200
     }
 

@@ -210,7 +210,9 @@ namespace Braveren.AppFramework.WPF
 		{
 			base.OnGotFocus(e);
 
-			IsInEditMode = ((EditTextControlFlags & EditTextControlFlags.StartEditOnGotFocus) != 0);
+			// GotFocus also bubbles up from PART_TextBox, which must not end the edit it belongs to.
+			if (e.OriginalSource == this)
+				IsInEditMode = ((EditTextControlFlags & EditTextControlFlags.StartEditOnGotFocus) != 0);
 		}
 		#endregion
 

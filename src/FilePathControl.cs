@@ -18,6 +18,9 @@ namespace Braveren.AppFramework.WPF
     {
         public static readonly RoutedCommand ShowPathSelectDialogCommand = new RoutedCommand("ShowPathSelectDialog", typeof(FilePathControl));
 
+        // Carried by the BrowseForPath arguments, so a handler can set Handled to replace the built-in dialog.
+        public static readonly RoutedEvent BrowseForPathEvent = EventManager.RegisterRoutedEvent("BrowseForPath", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(FilePathControl));
+
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
             "Title",
             typeof(string),
@@ -140,7 +143,7 @@ namespace Braveren.AppFramework.WPF
             var browseForPath = BrowseForPath;
             if (browseForPath != null)
             {
-                var args = new RoutedEventArgs();
+                var args = new RoutedEventArgs(BrowseForPathEvent, this);
 
                 browseForPath(this, args);
 

@@ -63,7 +63,7 @@ namespace Braveren.AppFramework.WPF
                 int index = path.IndexOf(mapping.Path);
                 if (index == 0)
                 {
-                    path = path.Replace(mapping.Path, mapping.DisplayName);
+                    path = mapping.DisplayName + path.Substring(mapping.Path.Length);
                     break;
                 }   
             }
@@ -86,7 +86,7 @@ namespace Braveren.AppFramework.WPF
                 int index = displayName.IndexOf(mapping.DisplayName);
                 if (index == 0)
                 {
-                    displayName = displayName.Replace(mapping.DisplayName, mapping.Path);
+                    displayName = mapping.Path + displayName.Substring(mapping.DisplayName.Length);
                     break;
                 }
             }

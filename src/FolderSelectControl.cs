@@ -5,7 +5,7 @@ using Braveren.AppFramework.WPF.Shell;
 
 namespace Braveren.AppFramework.WPF
 {
-    [TemplatePart(Name = "PART_Selector", Type = typeof(Selector))]
+    [TemplatePart(Name = "PART_ItemsControl", Type = typeof(Selector))]
     public class FolderSelectControl : ShellBrowseControl
     {
         public static readonly DependencyProperty SelectedShellFolderProperty;
@@ -40,7 +40,7 @@ namespace Braveren.AppFramework.WPF
         {
             base.OnApplyTemplate();
 
-            object content = GetTemplateChild("PART_Selector");
+            object content = GetTemplateChild("PART_ItemsControl");
             m_SelectorTreeView = content as TreeView;
             m_SelectorListBox = content as ListBox;
             if (m_SelectorTreeView != null)
@@ -52,7 +52,8 @@ namespace Braveren.AppFramework.WPF
         protected override void OnSelectedShellItemChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnSelectedShellItemChanged(e);
-            SelectedShellFolder = e.NewValue as ShellFolder;
+            SbShellItem item = e.NewValue as SbShellItem;
+            SelectedShellFolder = (item != null && item.HasChildren) ? new ShellFolder(new PIDL(item.PIDL.Ptr, true), null) : null;
         }
 
         #region Private Data

@@ -293,6 +293,8 @@ namespace Braveren.AppFramework.WPF
                                             new EventHandlerT<SbShellItem>(aShellItem =>
                                             {
                                                 m_Children.Add(aShellItem);
+                                                if (aShellItem.PIDL != null && aShellItem.PIDL.IsFolder)
+                                                    _subfolders.Add(aShellItem);
                                             }),
                                             new SbShellItem(pidl, m_Config, m_Filter, this, this.ParentControl, this.ShellHelper));
                                     }

@@ -13,7 +13,7 @@ namespace Braveren.AppFramework.WPF
 
         #region Dependency Properties
 
-        public static readonly DependencyProperty SbShellItemCheckProperty = DependencyProperty.Register("SbShellItemCheck", typeof(ShellItemInfo), typeof(ShellBrowseControl), new FrameworkPropertyMetadata((object)null, new PropertyChangedCallback(OnSbShellItemCheckPropertyChanged)));
+        public static readonly DependencyProperty SbShellItemCheckProperty = DependencyProperty.Register("ShellItemInfo", typeof(ShellItemInfo), typeof(ShellBrowseControl), new FrameworkPropertyMetadata((object)null, new PropertyChangedCallback(OnSbShellItemCheckPropertyChanged)));
 
         public ShellItemInfo ShellItemInfo
         {
@@ -201,14 +201,17 @@ namespace Braveren.AppFramework.WPF
         {
         }
 
+        // Before Loaded the root items are left to OnLoaded, when DefaultFolder, Filter and ShellHelper are set.
         private static void OnShellBrowseConfigChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ShellBrowseControl)d).UpdateRootItems();
+            if (((ShellBrowseControl)d).IsLoaded)
+                ((ShellBrowseControl)d).UpdateRootItems();
         }
 
         private static void OnVisibleRootFolderTypesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ShellBrowseControl)d).UpdateRootItems();
+            if (((ShellBrowseControl)d).IsLoaded)
+                ((ShellBrowseControl)d).UpdateRootItems();
         }
 
         void OnSelectorSelectionChanged(object sender, SelectionChangedEventArgs e)
