@@ -31,8 +31,8 @@ namespace Braveren.AppFramework.WPF
             CommandManager.RegisterClassCommandBinding(typeof(BraverenDiscreteRangeControl), new CommandBinding(SetRangeValueCommand, OnSetRangeValue));
 
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(typeof(BraverenDiscreteRangeControl)));
-            MinimumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
-            MaximumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(5.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
+            MinimumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsMeasure, OnMinMaxChanged));
+            MaximumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(5.0, FrameworkPropertyMetadataOptions.AffectsMeasure, OnMinMaxChanged));
             ValueProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
         }
 
@@ -139,6 +139,7 @@ namespace Braveren.AppFramework.WPF
             if (rangeControl != null)
             {
                 rangeControl.UpdateItems();
+                rangeControl.UpdateValues();
             }
         }
 
@@ -229,6 +230,7 @@ namespace Braveren.AppFramework.WPF
         }
 
         public BraverenDiscreteRangeControlItem(double rangeValue)
+            : this()
         {
             this.IsTabStop = false;
             this.mRangeValue = rangeValue;

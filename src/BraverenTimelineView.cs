@@ -240,6 +240,17 @@ namespace Braveren.AppFramework.WPF
             {
                 _TrackScrollViewer.ScrollChanged += new ScrollChangedEventHandler(OnTrackScrollViewerScrollChanged);
             }
+
+            // The scroll bar parts drive the track ScrollViewer, whose own bars the template hides.
+            if (_HorizontalScrollBar != null)
+            {
+                _HorizontalScrollBar.Scroll += new ScrollEventHandler(OnHorizontalScrollBarScroll);
+            }
+
+            if (_VerticalScrollBar != null)
+            {
+                _VerticalScrollBar.Scroll += new ScrollEventHandler(OnVerticalScrollBarScroll);
+            }
         }
 
         /// <summary>
@@ -272,10 +283,42 @@ namespace Braveren.AppFramework.WPF
                 // Sync the track header scroll position with the track's vertical scroll position
                 _TrackHeaderScrollViewer.ScrollToVerticalOffset(_TrackScrollViewer.VerticalOffset);
             }
+
+            // The event also bubbles up from the tracks' own ScrollViewers, so the bars are set
+            // from the track ScrollViewer itself.
+            UpdateScrollBar(_HorizontalScrollBar, _TrackScrollViewer.HorizontalOffset, _TrackScrollViewer.ScrollableWidth, _TrackScrollViewer.ViewportWidth);
+            UpdateScrollBar(_VerticalScrollBar, _TrackScrollViewer.VerticalOffset, _TrackScrollViewer.ScrollableHeight, _TrackScrollViewer.ViewportHeight);
+        }
+
+        private void OnHorizontalScrollBarScroll(Object sender, ScrollEventArgs e)
+        {
+            if (_TrackScrollViewer != null)
+            {
+                _TrackScrollViewer.ScrollToHorizontalOffset(e.NewValue);
+            }
+        }
+
+        private void OnVerticalScrollBarScroll(Object sender, ScrollEventArgs e)
+        {
+            if (_TrackScrollViewer != null)
+            {
+                _TrackScrollViewer.ScrollToVerticalOffset(e.NewValue);
+            }
         }
         #endregion
 
 		#region Helper Methods
+		private static void UpdateScrollBar(ScrollBar scrollBar, double offset, double scrollable, double viewport)
+		{
+			if (scrollBar != null)
+			{
+				scrollBar.Maximum = scrollable;
+				scrollBar.ViewportSize = viewport;
+				scrollBar.LargeChange = viewport;
+				scrollBar.Value = offset;
+			}
+		}
+
 		/// <summary>
 		/// Maps LogicalScale linearly onto minScale..maxScale: 0 gives minScale, 1 gives 10, and
 		/// values outside 0..1 extrapolate past those ends.

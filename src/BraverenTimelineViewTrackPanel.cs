@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -159,6 +160,24 @@ namespace Braveren.AppFramework.WPF
                 }
             }
             return arrangeSize;
+        }
+
+        /// <summary>
+        /// Drops the containers of removed, replaced or moved items; the next measure generates
+        /// what is needed.
+        /// </summary>
+        protected override void OnItemsChanged(object sender, ItemsChangedEventArgs args)
+        {
+            switch (args.Action)
+            {
+                case NotifyCollectionChangedAction.Remove:
+                case NotifyCollectionChangedAction.Replace:
+                    RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
+                    break;
+                case NotifyCollectionChangedAction.Move:
+                    RemoveInternalChildRange(args.OldPosition.Index, args.ItemUICount);
+                    break;
+            }
         }
 
         #endregion Protected Methods

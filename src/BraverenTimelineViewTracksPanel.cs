@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -158,6 +159,14 @@ namespace Braveren.AppFramework.WPF
 
 					child.Measure(childConstraint);
 
+					// A new track starts at the horizontal offset the others were given
+					if (newlyRealized)
+					{
+						ScrollViewer sv = VisualTree.FindAssignableChild<ScrollViewer>(child);
+						if (sv != null)
+							sv.ScrollToHorizontalOffset(_ScrollData.Offset.X);
+					}
+
 					Size childSize = child.DesiredSize;
 					realizedHeight += childSize.Height;
 					if (realizedHeight > constraint.Height)
@@ -218,6 +227,24 @@ namespace Braveren.AppFramework.WPF
 			}
 
 			return arrangeSize;
+		}
+
+		/// <summary>
+		/// Drops the containers of removed, replaced or moved items; the next measure generates
+		/// what is needed.
+		/// </summary>
+		protected override void OnItemsChanged(object sender, ItemsChangedEventArgs args)
+		{
+			switch (args.Action)
+			{
+				case NotifyCollectionChangedAction.Remove:
+				case NotifyCollectionChangedAction.Replace:
+					RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
+					break;
+				case NotifyCollectionChangedAction.Move:
+					RemoveInternalChildRange(args.OldPosition.Index, args.ItemUICount);
+					break;
+			}
 		}
 
 		private delegate void CleanUpUnsedItemsDelegate();

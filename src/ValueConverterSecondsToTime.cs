@@ -13,7 +13,7 @@ namespace Braveren.AppFramework.WPF
     /// ValueConverter. 
     /// Converts :
     /// - Value  : double seconds (or other values in double format eg. framenumber) to formatted Timecode string in hh:mm:ss.sss  format.
-    /// -ConvertBack :  parses the timecode and returns its seconds part.
+    /// -ConvertBack :  parses the timecode and returns it in seconds.
     /// </summary>
     [ValueConversion(typeof(double), typeof(string))]
     public class ValueConverterSecondsToTime : IValueConverter
@@ -54,7 +54,7 @@ namespace Braveren.AppFramework.WPF
             try
             {
                 TimeSpan ts = TimeSpan.Parse((string)value);
-                return ts.Seconds;
+                return ts.TotalSeconds;
             }
             catch
             {

@@ -159,7 +159,10 @@ namespace Braveren.AppFramework.WPF
 			this._contentHeight = 0.0;
 
 			if ( Source == null )
+			{
+				this._visual.RenderOpen().Close();
 				return;
+			}
 
 			if (this.RenderSize.Width == 0 || this.RenderSize.Height == 0)
 				return;

@@ -17,6 +17,7 @@ namespace Braveren.AppFramework.WPF
     public class WebDownloadImage : DelayLoadedImage
     {
         private String _downloadTargetFileName;
+        private System.Windows.Media.ImageSource _downloadFailedImageSource;
 
         #region DelayLoadedImage implementation
 
@@ -54,7 +55,7 @@ namespace Braveren.AppFramework.WPF
             // URIs that fail the well-formed or scheme test are loaded from their original string
             // as files, bypassing the cache.
             if (!uri.IsWellFormedOriginalString() ||
-                uri.GetLeftPart(UriPartial.Scheme).ToLowerInvariant() != "http:")
+                uri.GetLeftPart(UriPartial.Scheme).ToLowerInvariant() != "http://")
                 return LoadImageFromFile(uri.OriginalString);
 
             String cacheFile = ImageCache.GetCacheFileName(uri);
@@ -83,9 +84,10 @@ namespace Braveren.AppFramework.WPF
 
         private void InitWebDownload(Uri uri, String cacheFile)
         {
-            // The target path reaches the download thread through this field, and a new thread is
-            // started for each download.
+            // The target path and the failure image (read here, on the UI thread) reach the download
+            // thread through these fields, and a new thread is started for each download.
             _downloadTargetFileName = cacheFile;
+            _downloadFailedImageSource = LoadFailedImageSource;
             Thread t = new Thread(new ParameterizedThreadStart(DownloadFileAsync));
             t.Start(uri);
         }
@@ -95,16 +97,18 @@ namespace Braveren.AppFramework.WPF
             WebClient req = new WebClient();
             try
             {
+                ImageCache.CreateCacheFolder();
                 req.DownloadFile(uri as Uri, _downloadTargetFileName);
 
                 BitmapSource source = LoadImageFromFile(_downloadTargetFileName);
+                source.Freeze();
                 SetFinalImageSource(source);
             }
             catch (WebException)
             {
-                // Only WebException is caught; on it Source is set to LoadFailedImageSource
+                // Only WebException is caught; on it the UI thread shows LoadFailedImageSource
                 // instead of a downloaded bitmap.
-                Source = LoadFailedImageSource;
+                SetFinalImageSource(_downloadFailedImageSource);
             }
 
         }
