@@ -5,7 +5,7 @@ using Braveren.AppFramework.WPF.Shell;
 
 namespace Braveren.AppFramework.WPF
 {
-    [TemplatePart(Name = "PART_ItemsControl", Type = typeof(Selector))]
+    [TemplatePart(Name = "PART_ItemsControl", Type = typeof(ItemsControl))]
     public class FolderSelectControl : ShellBrowseControl
     {
         public static readonly DependencyProperty SelectedShellFolderProperty;
