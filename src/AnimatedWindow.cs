@@ -79,6 +79,8 @@ namespace Braveren.AppFramework.WPF
         {
             NameScope.SetNameScope(this, new NameScope());
             this.RegisterName("AnimatedWindow", this);
+            WindowStyle = WindowStyle.None;
+            AllowsTransparency = true;
         }
         #endregion
 

@@ -15,8 +15,8 @@ namespace Braveren.ObjectModel
 	}
 
 	/// <summary>
-	/// One change of a <see cref="BraverenObservableCollection{T}"/>; Add and Remove may carry
-	/// several items, which start at NewStartingIndex or OldStartingIndex.
+	/// One change of a <see cref="BraverenObservableCollection{T}"/>: the added item at
+	/// NewStartingIndex, the removed item at OldStartingIndex, a move, a replace or a reset.
 	/// </summary>
 	public class NotifyBraverenCollectionChangedEventArgs : EventArgs
 	{
@@ -40,7 +40,7 @@ namespace Braveren.ObjectModel
 	public delegate void NotifyBraverenCollectionChangedEventHandler(object sender, NotifyBraverenCollectionChangedEventArgs e);
 
 	/// <summary>
-	/// An ordered list that announces its changes, including ranges of items, with its own
+	/// An ordered list that announces its changes, a range as one event per item, with its own
 	/// CollectionChanged event, and raises PropertyChanged for Count and Item[].
 	/// </summary>
 	public class BraverenObservableCollection<T> : IList<T>, IList, INotifyPropertyChanged
@@ -79,15 +79,11 @@ namespace Braveren.ObjectModel
 			OnCollectionChanged(NotifyBraverenCollectionChangedAction.Add, new T[] { item }, index, null, -1);
 		}
 
+		/// <summary>Adds the items at the end, one Add event per item.</summary>
 		public void AddRange(IEnumerable<T> items)
 		{
-			int index = m_Items.Count;
-			List<T> added = new List<T>(items);
-			if (added.Count == 0)
-				return;
-			m_Items.AddRange(added);
-			OnCountChanged();
-			OnCollectionChanged(NotifyBraverenCollectionChangedAction.Add, added, index, null, -1);
+			foreach (T item in new List<T>(items))
+				Add(item);
 		}
 
 		public void RemoveAt(int index)
@@ -107,14 +103,11 @@ namespace Braveren.ObjectModel
 			return true;
 		}
 
+		/// <summary>Removes count items from index on, one Remove event per item.</summary>
 		public void RemoveRange(int index, int count)
 		{
-			if (count == 0)
-				return;
-			List<T> removed = m_Items.GetRange(index, count);
-			m_Items.RemoveRange(index, count);
-			OnCountChanged();
-			OnCollectionChanged(NotifyBraverenCollectionChangedAction.Remove, null, -1, removed, index);
+			for (int i = 0; i < count; i++)
+				RemoveAt(index);
 		}
 
 		public void Move(int oldIndex, int newIndex)

@@ -9,43 +9,62 @@ namespace AfWPFTools.Tests
     public class WrappedCollectionTests
     {
         [Fact]
-        public void InnerChangesArriveAsStandardEventsFromTheWrapper()
+        public void InnerChangesArriveAsSingleItemStandardEventsFromTheWrapper()
         {
             var inner = new BraverenObservableCollection<string>();
             var wrapper = new WrappedBraverenObservableCollection<string>(inner);
-            var events = new List<NotifyCollectionChangedEventArgs>();
+            // what a bound view keeps: a copy that follows the events, one item at its index each
+            var view = new List<string>();
+            var actions = new List<NotifyCollectionChangedAction>();
             var properties = new List<string>();
-            wrapper.CollectionChanged += (s, e) => { Assert.Same(wrapper, s); events.Add(e); };
+            wrapper.CollectionChanged += (s, e) =>
+            {
+                Assert.Same(wrapper, s);
+                actions.Add(e.Action);
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        Assert.Single(e.NewItems);
+                        view.Insert(e.NewStartingIndex, (string)e.NewItems[0]);
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        Assert.Single(e.OldItems);
+                        Assert.Equal(view[e.OldStartingIndex], e.OldItems[0]);
+                        view.RemoveAt(e.OldStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Move:
+                        Assert.Equal(view[e.OldStartingIndex], e.NewItems[0]);
+                        view.RemoveAt(e.OldStartingIndex);
+                        view.Insert(e.NewStartingIndex, (string)e.NewItems[0]);
+                        break;
+                    case NotifyCollectionChangedAction.Replace:
+                        Assert.Single(e.NewItems);
+                        view[view.IndexOf((string)e.OldItems[0])] = (string)e.NewItems[0];
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        view = new List<string>(wrapper);
+                        break;
+                }
+                Assert.Equal(inner, view);
+            };
             wrapper.PropertyChanged += (s, e) => { Assert.Same(wrapper, s); properties.Add(e.PropertyName); };
 
-            inner.AddRange(new List<string> { "a", "b", "c" });
-            var add = events[0];
-            Assert.Equal(NotifyCollectionChangedAction.Add, add.Action);
-            Assert.Equal(new[] { "a", "b", "c" }, add.NewItems);
-            Assert.Equal(0, add.NewStartingIndex);
+            inner.AddRange(new List<string> { "a", "b", "c", "d" });
+            Assert.Equal(4, actions.Count);
             Assert.Contains("Count", properties);
 
             inner.Move(0, 2);
-            var move = events[1];
-            Assert.Equal(NotifyCollectionChangedAction.Move, move.Action);
-            Assert.Equal(0, move.OldStartingIndex);
-            Assert.Equal(2, move.NewStartingIndex);
-            Assert.Equal(new[] { "b", "c", "a" }, wrapper);
+            Assert.Equal(new[] { "b", "c", "a", "d" }, wrapper);
 
             inner[1] = "z";
-            var replace = events[2];
-            Assert.Equal(NotifyCollectionChangedAction.Replace, replace.Action);
-            Assert.Equal(new[] { "z" }, replace.NewItems);
-            Assert.Equal(new[] { "c" }, replace.OldItems);
+            Assert.Equal(new[] { "b", "z", "a", "d" }, view);
 
-            inner.RemoveRange(0, 2);
-            var remove = events[3];
-            Assert.Equal(NotifyCollectionChangedAction.Remove, remove.Action);
-            Assert.Equal(new[] { "b", "z" }, remove.OldItems);
-            Assert.Equal(0, remove.OldStartingIndex);
+            inner.RemoveRange(1, 2);
+            Assert.Equal(new[] { "b", "d" }, view);
+            Assert.Equal(8, actions.Count);
 
             wrapper.Clear();
-            Assert.Equal(NotifyCollectionChangedAction.Reset, events[4].Action);
+            Assert.Equal(NotifyCollectionChangedAction.Reset, actions[8]);
             Assert.Empty(inner);
         }
     }
