@@ -730,13 +730,13 @@ namespace Braveren.AppFramework.WPF
         public static readonly DependencyProperty UIScaleProperty =
             DependencyProperty.Register("UIScale", typeof (double),
                                         typeof (BraverenTimelineViewTrackPanel), 
-                                        new FrameworkPropertyMetadata(1.0));
+                                        new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
         
         public static readonly DependencyProperty EndTimeProperty =
             DependencyProperty.Register("EndTime", typeof(TimeSpan),
                                         typeof(BraverenTimelineViewTrackPanel),
-                                        new FrameworkPropertyMetadata(new TimeSpan( 1,0,0 )));
+                                        new FrameworkPropertyMetadata(new TimeSpan( 1,0,0 ), FrameworkPropertyMetadataOptions.AffectsMeasure));
 
         #endregion Dependency Properties
 

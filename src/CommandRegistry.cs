@@ -116,6 +116,9 @@ namespace Braveren.AppFramework.WPF
                         if (RegisteredCommands[i].Name == cmd.Name)
                         {
                             UpdateDefaultGestures(cmd);
+                            // the saved form holds no Command or Parameter: keep the registered ones
+                            cmd.Command = RegisteredCommands[i].Command;
+                            cmd.Parameter = RegisteredCommands[i].Parameter;
                             RegisteredCommands[i] = cmd;
                         }
                     }

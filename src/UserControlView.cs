@@ -19,11 +19,25 @@ namespace Braveren.AppFramework.WPF
     {
         private class UCView : View
         {
+            private readonly UserControlView m_Owner;
+            public UCView(UserControlView owner) { m_Owner = owner; }
             public override string ViewName { get { return "UCView"; } }
             public override System.Windows.FrameworkElement UIElement { get { return null; } }
+
+            // the nested views and the model's shutdown belong to the UserControlView, not to this inner view
+            public override void AddNestedView(IView view)
+            {
+                view.ParentView = m_Owner;
+                NestedViews.Add(view);
+            }
+
+            public override void OnModelShuttingDown(object sender, ModelShuttingDownEventArgs e)
+            {
+                m_Owner.Shutdown();
+            }
         }
 
-        private IView m_View = new UCView();
+        private IView m_View;
 
         /// <summary>
         /// Constructor. 
@@ -34,6 +48,7 @@ namespace Braveren.AppFramework.WPF
         /// <seealso cref="ModelViewManager.RegisterViewType"/>
         public UserControlView()
         {
+            m_View = new UCView(this);
         }
 
         /// <summary>

@@ -111,7 +111,7 @@ namespace Braveren.AppFramework.WPF
             {
                 for (int xp = 0; xp < PixWidth; xp++)
                 {
-                    short val = 0;
+                    int val = 0;
                     long CurPos = StartSmp + (long)(DiffSmp * xp);
                     // Frames are interleaved, so a byte offset is (channel + frame * channels) *
                     // bytes per sample; for 16-bit stereo, frame 10 of channel 1 starts at byte
@@ -131,7 +131,7 @@ namespace Braveren.AppFramework.WPF
                             smp = (short)(wd.PCMData[p] | (wd.PCMData[p + 1] << 8));
                         else
                             smp = (short)(wd.PCMData[p]);
-                        if (Math.Abs(smp) > val) val = Math.Abs(smp);
+                        if (Math.Abs((int)smp) > val) val = Math.Abs((int)smp);
                     }
                     // With height 100, two channels and a peak equal to MaxVal, lane 1 centres at
                     // 75; YMax becomes 100 and is clamped to 99, and YMin mirrors it to 51.
