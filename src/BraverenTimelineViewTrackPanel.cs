@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -168,16 +167,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         protected override void OnItemsChanged(object sender, ItemsChangedEventArgs args)
         {
-            switch (args.Action)
-            {
-                case NotifyCollectionChangedAction.Remove:
-                case NotifyCollectionChangedAction.Replace:
-                    RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
-                    break;
-                case NotifyCollectionChangedAction.Move:
-                    RemoveInternalChildRange(args.OldPosition.Index, args.ItemUICount);
-                    break;
-            }
+            BraverenTimelineViewTracksPanel.RemoveChangedContainers(args, RemoveInternalChildRange);
         }
 
         #endregion Protected Methods
