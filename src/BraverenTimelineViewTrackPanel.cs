@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -167,7 +168,16 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         protected override void OnItemsChanged(object sender, ItemsChangedEventArgs args)
         {
-            BraverenTimelineViewTracksPanel.RemoveChangedContainers(args, RemoveInternalChildRange);
+            switch (args.Action)
+            {
+                case NotifyCollectionChangedAction.Remove:
+                case NotifyCollectionChangedAction.Replace:
+                    RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
+                    break;
+                case NotifyCollectionChangedAction.Move:
+                    RemoveInternalChildRange(args.OldPosition.Index, args.ItemUICount);
+                    break;
+            }
         }
 
         #endregion Protected Methods

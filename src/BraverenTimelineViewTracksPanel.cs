@@ -235,23 +235,14 @@ namespace Braveren.AppFramework.WPF
 		/// </summary>
 		protected override void OnItemsChanged(object sender, ItemsChangedEventArgs args)
 		{
-			RemoveChangedContainers(args, RemoveInternalChildRange);
-		}
-
-		/// <summary>
-		/// The OnItemsChanged of both timeline panels: hands the range of containers that a
-		/// remove, replace or move leaves behind to the panel's RemoveInternalChildRange.
-		/// </summary>
-		internal static void RemoveChangedContainers(ItemsChangedEventArgs args, Action<int, int> removeInternalChildRange)
-		{
 			switch (args.Action)
 			{
 				case NotifyCollectionChangedAction.Remove:
 				case NotifyCollectionChangedAction.Replace:
-					removeInternalChildRange(args.Position.Index, args.ItemUICount);
+					RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
 					break;
 				case NotifyCollectionChangedAction.Move:
-					removeInternalChildRange(args.OldPosition.Index, args.ItemUICount);
+					RemoveInternalChildRange(args.OldPosition.Index, args.ItemUICount);
 					break;
 			}
 		}
