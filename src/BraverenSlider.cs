@@ -78,7 +78,8 @@ namespace Braveren.AppFramework.WPF {
 		}
 
 		private void ApplyAutoToolTipContent() {
-			if (AutoToolTipContent != null) {
+			// The base slider creates its tooltip only when AutoToolTipPlacement is not None.
+			if (AutoToolTipContent != null && AutoToolTip != null) {
 				AutoToolTip.Content = AutoToolTipContent;
 				AutoToolTip.Measure( new Size( 800.0, 600.0 ) ); // this causes the popup to show the tooltip to a correct positioning in correct size
 			}

@@ -357,8 +357,12 @@ namespace Braveren.AppFramework.WPF
             }
 
             var renderSize = new Point(ActualWidth, ActualHeight);
-            var physicalSize = m_HwndSource.CompositionTarget.TransformToDevice.Transform(renderSize);
+            var toDevice = m_HwndSource.CompositionTarget.TransformToDevice;
+            var physicalSize = toDevice.Transform(renderSize);
             var cornerRadius = CornerRadius;
+            // the regions are in device pixels, so their corner radii are too
+            var physicalRadius = new CornerRadius(cornerRadius.TopLeft * toDevice.M11, cornerRadius.TopRight * toDevice.M11,
+                                                  cornerRadius.BottomRight * toDevice.M11, cornerRadius.BottomLeft * toDevice.M11);
 
             if ((m_NoClipOnMaximized && WindowState == WindowState.Maximized) || (m_UniformCornerRadius && cornerRadius.TopLeft == 0))
             {
@@ -369,11 +373,11 @@ namespace Braveren.AppFramework.WPF
             else if (m_UniformCornerRadius)
             {
                 BraverenWindow.SetWindowRgn(m_Handle, BraverenWindow.CreateRoundRectRgn(0, 0, (int)Math.Round(physicalSize.X), (int)Math.Round(physicalSize.Y),
-                                    2 * (int)cornerRadius.TopLeft, 2 * (int)cornerRadius.TopLeft), true);
+                                    2 * (int)physicalRadius.TopLeft, 2 * (int)physicalRadius.TopLeft), true);
             }
             else
             {
-                BraverenWindow.SetWindowRgn(m_Handle, CreateRoundedRectangleRegion((int)Math.Round(physicalSize.X), (int)Math.Round(physicalSize.Y), cornerRadius), true);
+                BraverenWindow.SetWindowRgn(m_Handle, CreateRoundedRectangleRegion((int)Math.Round(physicalSize.X), (int)Math.Round(physicalSize.Y), physicalRadius), true);
             }
 
             m_ResizeGeometry = CreateRoundedRectGeometry(renderSize.X, renderSize.Y, cornerRadius);

@@ -20,7 +20,7 @@ namespace Braveren.AppFramework.WPF
             // The metadata is looked up for the object's own type, so defaults overridden for that
             // type are used.
             PropertyMetadata pm = dp.GetMetadata(d);
-            return (pm.DefaultValue == d.GetValue(dp));
+            return Equals(pm.DefaultValue, d.GetValue(dp));
         }
     }
 }

@@ -1,10 +1,10 @@
 /*
  * Shows a text value that the user can switch into an editable TextBox taken from the template
  * part PART_TextBox, started by keyboard, mouse or focus according to EditTextControlFlags.
- * Entering edit mode records the current Text. Return in the text box, or the box losing focus,
- * calls EndEdit, which copies the box's text into Text and raises the bubbling EditTextChanged
- * event only when the text differs from that record. Escape calls CancelEdit and leaves Text
- * untouched. IsReadOnly blocks edit mode by coercing IsInEditMode.
+ * Entering edit mode records the current Text and fills the text box with it. Return in the text
+ * box, or the box losing focus, calls EndEdit, which copies the box's text into Text and raises the
+ * bubbling EditTextChanged event only when the text differs from that record. Escape calls
+ * CancelEdit and leaves Text untouched. IsReadOnly blocks edit mode by coercing IsInEditMode.
  */
 using System;
 using System.Runtime.CompilerServices;
@@ -109,9 +109,10 @@ namespace Braveren.AppFramework.WPF
 		public void EndEdit()
 		{
 			// The comparison is against the text recorded on entering edit mode, so a Return with
-			// unchanged text leaves Text alone and raises no event; a missing template part also
+			// unchanged text leaves Text alone and raises no event; a missing template part, or an
+			// edit already ended or cancelled (the queued call after the box lost focus), also
 			// skips the commit.
-			if (m_TextBox != null && m_TextBox.Text != m_OriginalText)
+			if (IsInEditMode && m_TextBox != null && m_TextBox.Text != m_OriginalText)
 			{
 				Text = m_TextBox.Text;
 				OnEditTextChanged(new EditTextChangedEventArgs(EditTextChangedEvent, Text));
@@ -143,10 +144,13 @@ namespace Braveren.AppFramework.WPF
 		{
 			EditTextControl editTextControl = (EditTextControl)depObj;
 
-			// Store the original text so that we can decide later whether or not to raise a changed event
+			// Store the original text so that we can decide later whether or not to raise a changed event,
+			// and start the edit from it in a text box that the template keeps between edits
 			if ((bool)e.NewValue)
 			{
 				editTextControl.m_OriginalText = editTextControl.Text;
+				if (editTextControl.m_TextBox != null)
+					editTextControl.m_TextBox.Text = editTextControl.Text;
 			}
 
 			// Leaving edit mode while the inner text box still has keyboard focus moves focus to
@@ -168,7 +172,8 @@ namespace Braveren.AppFramework.WPF
 
 			if (m_TextBox != null)
 			{
-				// The text box is filled from Text only here, when the template is applied.
+				// The text box is filled from Text here, when the template is applied, and again
+				// whenever edit mode starts.
 				m_TextBox.Text = Text;
 
 				m_TextBox.Loaded += OnTextBoxLoaded;

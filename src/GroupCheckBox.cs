@@ -1,8 +1,9 @@
 /*
  * Makes checkboxes that share a SelectionGroup behave like radio buttons in Single mode. Loaded
- * checkboxes register in a static map keyed by their group and leave it when unloaded, and a click
- * in Single mode unchecks every other registered box of the group and checks this one. Other modes
- * toggle normally.
+ * checkboxes register in a static map keyed by their group, move when the group changes and leave
+ * it when unloaded; a box without a group is in none. A click in Single mode unchecks every other
+ * registered box of the group and checks this one, then raises Click and runs the command. Other
+ * modes toggle normally.
  */
 using System.Collections.Generic;
 using System.Windows;
@@ -12,7 +13,7 @@ namespace Braveren.AppFramework.WPF {
 
   public class GroupCheckBox : CheckBox {
     private static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(SelectionMode), typeof(GroupCheckBox), new FrameworkPropertyMetadata(SelectionMode.Single));
-    private static readonly DependencyProperty SelectionGroupProperty = DependencyProperty.Register("SelectionGroup", typeof(object), typeof(GroupCheckBox), new FrameworkPropertyMetadata(null));
+    private static readonly DependencyProperty SelectionGroupProperty = DependencyProperty.Register("SelectionGroup", typeof(object), typeof(GroupCheckBox), new FrameworkPropertyMetadata(null, OnSelectionGroupChanged));
 
     public SelectionMode SelectionMode {
       get { return (SelectionMode)GetValue(SelectionModeProperty); }
@@ -36,7 +37,9 @@ namespace Braveren.AppFramework.WPF {
 
     public void OnLoaded(object sender, RoutedEventArgs e) {
       List<GroupCheckBox> list;
-      // SelectionGroup must be non-null at load, because Dictionary rejects a null key.
+      // A box without a group is registered nowhere, because Dictionary rejects a null key.
+      if (SelectionGroup == null)
+        return;
       if (!_checkBoxes.TryGetValue(SelectionGroup, out list)){
         list = new List<GroupCheckBox>();
         _checkBoxes.Add(SelectionGroup, list);
@@ -47,7 +50,7 @@ namespace Braveren.AppFramework.WPF {
 
     public void OnUnloaded(object sender, RoutedEventArgs e) {
       List<GroupCheckBox> list;
-      if (_checkBoxes.TryGetValue(SelectionGroup, out list)) {
+      if (SelectionGroup != null && _checkBoxes.TryGetValue(SelectionGroup, out list)) {
         list.Remove(this);
         if (list.Count == 0)
           _checkBoxes.Remove(SelectionGroup);
@@ -55,18 +58,40 @@ namespace Braveren.AppFramework.WPF {
       
     }
 
+    private static void OnSelectionGroupChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+      // A loaded box leaves its old group and joins the new one.
+      GroupCheckBox chk = (GroupCheckBox)d;
+      List<GroupCheckBox> list;
+      if (e.OldValue != null && _checkBoxes.TryGetValue(e.OldValue, out list)) {
+        list.Remove(chk);
+        if (list.Count == 0)
+          _checkBoxes.Remove(e.OldValue);
+      }
+      if (chk.IsLoaded)
+        chk.OnLoaded(chk, null);
+    }
+
     protected override void OnClick() {
       if (SelectionMode == SelectionMode.Single) {
-        // This box must be loaded so its group exists; clicking a box that is already checked
-        // keeps it checked.
-        foreach (GroupCheckBox chk in _checkBoxes[SelectionGroup]) {
-          if (chk != this)
-            chk.IsChecked = false;
+        // A loaded box with a group is registered in it; clicking a box that is already checked
+        // keeps it checked (OnToggle), and the base click raises Click and runs the command.
+        if (SelectionGroup != null) {
+          foreach (GroupCheckBox chk in _checkBoxes[SelectionGroup]) {
+            if (chk != this)
+              chk.IsChecked = false;
+          }
         }
-        this.IsChecked = true;
+        base.OnClick();
       } else {
         base.OnClick();
       }
+    }
+
+    protected override void OnToggle() {
+      if (SelectionMode == SelectionMode.Single)
+        this.IsChecked = true;
+      else
+        base.OnToggle();
     }
   }
 }

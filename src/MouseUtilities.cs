@@ -1,8 +1,9 @@
 /*
  * Reads the cursor position from user32 in screen pixels, converts it to the client area of the
- * element's window, then subtracts the element's offset from the window's root visual. The result
- * is a point relative to the element's top-left corner. The element must be shown in an HwndSource
- * window, because the cast and the transform to the root visual both depend on it.
+ * element's window and into device-independent units, then subtracts the element's offset from the
+ * window's root visual. The result is a point relative to the element's top-left corner. The
+ * element must be shown in an HwndSource window, because the cast and the transform to the root
+ * visual both depend on it.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -29,11 +30,13 @@ namespace Braveren.AppFramework.WPF
             HwndSource presentationSource =
                 ((HwndSource)PresentationSource.FromVisual(relativeTo));
             ScreenToClient(presentationSource.Handle, ref mouse);
+            // The client point is in device pixels, the offset below in device-independent units.
+            Point client = presentationSource.CompositionTarget.TransformFromDevice.Transform(new Point(mouse.X, mouse.Y));
             GeneralTransform transform = relativeTo.TransformToAncestor(presentationSource.RootVisual);
             Point offset = transform.Transform(new Point(0, 0));
             // Example: a cursor at client (50, 25) over an element whose origin sits at (40, 10)
             // in the root gives (10, 15).
-            return new Point(mouse.X - offset.X, mouse.Y - offset.Y);
+            return new Point(client.X - offset.X, client.Y - offset.Y);
         }
 
         // from windows.h

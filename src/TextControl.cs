@@ -416,6 +416,7 @@ namespace Braveren.AppFramework.WPF
         /// text at the top edge. The x origin comes from the cached text's alignment: the left edge
         /// by default, the right edge for Right, half the width for Center. For a 200-wide control
         /// with centered text the origin is x 100, and no text is drawn while the width is zero.
+        /// A trimmed text has MaxTextWidth set and is aligned within it, so it starts at the left edge.
         /// </summary>
         protected override void OnRender(DrawingContext drawingContext)
         {
@@ -427,11 +428,11 @@ namespace Braveren.AppFramework.WPF
             if ((m_FormattedText != null) && (rect.Width > 0))
             {
                 double x = rect.Left;
-                if (m_FormattedText.TextAlignment == TextAlignment.Right)
+                if (m_FormattedText.MaxTextWidth == 0 && m_FormattedText.TextAlignment == TextAlignment.Right)
                 {
                     x = rect.Right;
                 }
-                else if (m_FormattedText.TextAlignment == TextAlignment.Center)
+                else if (m_FormattedText.MaxTextWidth == 0 && m_FormattedText.TextAlignment == TextAlignment.Center)
                 {
                     x = rect.Width / 2;
                 }
