@@ -170,17 +170,17 @@ namespace Braveren.AppFramework.WPF
 		#region Overrides
 
 		/// <summary>
-		/// Rebuilds the bitmap only when the size changed and is non-zero. The height is split into
-		/// n bars plus n-1 gaps of a fifth of a bar: 2 channels at 110 px give 110/2.2 = 50 px
-		/// bars, a 10 px gap and a 0 margin. If the gap truncates to 0, each bar gets height/n
-		/// instead.
+		/// Rebuilds the bitmap only when the size or the channel count changed and the size is
+		/// non-zero. The height is split into n bars plus n-1 gaps of a fifth of a bar: 2 channels
+		/// at 110 px give 110/2.2 = 50 px bars, a 10 px gap and a 0 margin. If the gap truncates to
+		/// 0, each bar gets height/n instead.
 		/// </summary>
 		protected override unsafe Size ArrangeOverride(Size finalSize)
 		{
 			Size baseSize = base.ArrangeOverride(finalSize);
 			if (_bArrangeDone)
 			{
-				if ((_Width == LayoutRoot.ActualWidth) && (_Height == LayoutRoot.ActualHeight))
+				if ((_Width == LayoutRoot.ActualWidth) && (_Height == LayoutRoot.ActualHeight) && (_CI.Length == Channels))
 					return baseSize;
 			}
 
@@ -323,7 +323,9 @@ namespace Braveren.AppFramework.WPF
 			double peak;
 			bool bRender = false;
 
-			for (int c = 0; c < Channels; c++)
+			// _CI holds the channels of the current bitmap, which a changed Channels only reaches at
+			// the next arrange.
+			for (int c = 0; c < _CI.Length; c++)
 			{
 				level = _CI[c].Level;
 				_CI[c].PeakCnt--;
@@ -373,7 +375,7 @@ namespace Braveren.AppFramework.WPF
 				return;
 
 			double x;
-			for (int i = 0; i < Channels; i++)
+			for (int i = 0; i < _CI.Length; i++)
 			{
 				x = ProTools.PCM2Pixel((float)Levels[i]);
 				if (x >= _CI[i].Level)

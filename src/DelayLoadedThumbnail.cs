@@ -81,7 +81,8 @@ namespace Braveren.AppFramework.WPF
         {
             ICacheRequest req = sender as ICacheRequest;
 
-            if (req.State == CacheRequestState.Error)
+            // Only the latest request may show the failed image; an older one was replaced.
+            if (req.State == CacheRequestState.Error && req == _latestRequest)
             {
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                                        new NoArgsDelegate(this.SetFailedImage));
@@ -170,6 +171,9 @@ namespace Braveren.AppFramework.WPF
         protected override ImageSource CreateImageSource(Object imgSrc, DelayImageLoadOptions loadOptions)
         {
             ImageSource newImage = loadOptions == DelayImageLoadOptions.Reload ? _bitmapSource : null;
+
+            // The requests of an earlier load are not wanted any more.
+            CancelPendingRequests();
 
             lock (_asyncRequestLock)
             {

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 
 namespace Braveren.AppFramework.WPF
@@ -35,8 +37,13 @@ namespace Braveren.AppFramework.WPF
 		/// <returns></returns>
 		public static string GetCacheFileName(Uri uri)
 		{
+			// The name is the SHA-256 of the URI's text in hex, so it stays the same in every run.
 			FileInfo info = new FileInfo(uri.AbsolutePath);
-			return _cacheFolderName + @"\" + uri.GetHashCode().ToString() + info.Extension;
+			using (SHA256 sha = SHA256.Create())
+			{
+				byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(uri.AbsoluteUri));
+				return _cacheFolderName + @"\" + BitConverter.ToString(hash).Replace("-", "") + info.Extension;
+			}
 		}
 
 		/// <summary>

@@ -67,6 +67,8 @@ namespace Braveren.AppFramework.WPF
                 // and that frame is what gets rendered.
                 mediaelement.LoadedBehavior = MediaState.Pause;
                 mediaelement.ScrubbingEnabled = true;
+                // The element is never loaded into a tree, so UnloadedBehavior is what opens it.
+                mediaelement.UnloadedBehavior = MediaState.Pause;
                 mediaelement.EndInit();
             }
         }
@@ -76,6 +78,10 @@ namespace Braveren.AppFramework.WPF
             MediaElement The_element = sender as MediaElement;
             The_element.Width = The_element.NaturalVideoWidth;
             The_element.Height = The_element.NaturalVideoHeight;
+            // Outside a tree nothing lays the element out, so it is measured and arranged here to
+            // give it the ActualWidth and ActualHeight that grab renders at.
+            The_element.Measure(new Size(The_element.Width, The_element.Height));
+            The_element.Arrange(new Rect(0, 0, The_element.Width, The_element.Height));
             mediaelement.LoadedBehavior = MediaState.Pause;
             this.grab();
         }

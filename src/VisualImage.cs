@@ -64,12 +64,16 @@ namespace Braveren.AppFramework.WPF
 		{
 			VisualImage control = ( VisualImage ) sender;
             control._borderPen = null;
+			if ( control.IsInitialized )
+				control.Draw();
 		}
 
 		internal static void OnBorderThicknessPropertyChanged( object sender, DependencyPropertyChangedEventArgs e )
 		{
 			VisualImage control = ( VisualImage ) sender;
             control._borderPen = null;
+			if ( control.IsInitialized )
+				control.Draw();
 		}
 
 		/// <summary>
@@ -217,6 +221,11 @@ namespace Braveren.AppFramework.WPF
 					}
 					case Stretch.UniformToFill:
 					{
+						if ( Source.Width == 0 || Source.Height == 0 )
+						{
+							DrawImage( dc, Source, new Rect( 0, 0, RenderSize.Width, RenderSize.Height ) );
+							break;
+						}
 						double aspect = ( InnerAspect != 0 ) ? InnerAspect : Source.Width / Source.Height;
 						double bw = ( RenderSize.Width / RenderSize.Height );
 						double scale;

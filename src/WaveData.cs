@@ -34,11 +34,11 @@ namespace Braveren.AppFramework.WPF
 			m_Format = format;
 			m_PCMData = pcmData;
 
-			// Samples are read as WaveView reads them: two bytes as a signed short, one as its byte.
+			// Samples are read as WaveView reads them: two bytes as a signed short, one as its byte less 128.
 			int bytesPerSample = format.wBitsPerSample / 8;
 			for (long p = 0; p + bytesPerSample <= pcmData.Length; p += bytesPerSample)
 			{
-				int sample = (bytesPerSample == 2) ? (short)(pcmData[p] | (pcmData[p + 1] << 8)) : pcmData[p];
+				int sample = (bytesPerSample == 2) ? (short)(pcmData[p] | (pcmData[p + 1] << 8)) : pcmData[p] - 128;
 				m_MaxVal = Math.Max(m_MaxVal, Math.Abs(sample));
 			}
 		}

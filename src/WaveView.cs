@@ -125,12 +125,12 @@ namespace Braveren.AppFramework.WPF
                     for (long p = CurPos; p < NextPos; p += Add)
                     {
                         short smp;
-                        // Two-byte samples are combined little-endian; one-byte samples are taken
-                        // as the raw byte value.
+                        // Two-byte samples are combined little-endian; one-byte samples are unsigned
+                        // and centred on 128, so 128 is taken as silence.
                         if (bit16 == 2)
                             smp = (short)(wd.PCMData[p] | (wd.PCMData[p + 1] << 8));
                         else
-                            smp = (short)(wd.PCMData[p]);
+                            smp = (short)(wd.PCMData[p] - 128);
                         if (Math.Abs((int)smp) > val) val = Math.Abs((int)smp);
                     }
                     // With height 100, two channels and a peak equal to MaxVal, lane 1 centres at

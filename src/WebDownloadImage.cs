@@ -16,9 +16,6 @@ namespace Braveren.AppFramework.WPF
     /// </summary>
     public class WebDownloadImage : DelayLoadedImage
     {
-        private String _downloadTargetFileName;
-        private System.Windows.Media.ImageSource _downloadFailedImageSource;
-
         #region DelayLoadedImage implementation
 
         protected override System.Windows.Media.ImageSource CreateImageSource(object imageSource, DelayImageLoadOptions loadOptions)
@@ -34,14 +31,14 @@ namespace Braveren.AppFramework.WPF
                 try
                 {
                     // A string that is not an absolute URI throws UriFormatException here and is
-                    // then treated as a file path.
+                    // then treated as a file path, relative ones to the current directory.
                     uri = new Uri(file);
                     return LoadImageFromUri(uri);
                 }
                 catch (UriFormatException)
                 {
                 }
-                return LoadImageFromFile(file);
+                return LoadImageFromFile(Path.GetFullPath(file));
             }
             return null;
         }
@@ -84,31 +81,42 @@ namespace Braveren.AppFramework.WPF
 
         private void InitWebDownload(Uri uri, String cacheFile)
         {
-            // The target path and the failure image (read here, on the UI thread) reach the download
-            // thread through these fields, and a new thread is started for each download.
-            _downloadTargetFileName = cacheFile;
-            _downloadFailedImageSource = LoadFailedImageSource;
-            Thread t = new Thread(new ParameterizedThreadStart(DownloadFileAsync));
-            t.Start(uri);
+            // The target path and the failure image (read here, on the UI thread) are handed to
+            // the download thread, and a new thread is started for each download.
+            System.Windows.Media.ImageSource failedImageSource = LoadFailedImageSource;
+            Thread t = new Thread(() => DownloadFileAsync(uri, cacheFile, failedImageSource));
+            t.Start();
         }
 
-        private void DownloadFileAsync(object uri)
+        private void DownloadFileAsync(Uri uri, String downloadTargetFileName, System.Windows.Media.ImageSource downloadFailedImageSource)
         {
             WebClient req = new WebClient();
             try
             {
                 ImageCache.CreateCacheFolder();
-                req.DownloadFile(uri as Uri, _downloadTargetFileName);
+                req.DownloadFile(uri, downloadTargetFileName);
 
-                BitmapSource source = LoadImageFromFile(_downloadTargetFileName);
+                BitmapSource source = LoadImageFromFile(downloadTargetFileName);
                 source.Freeze();
                 SetFinalImageSource(source);
             }
-            catch (WebException)
+            catch (Exception e)
             {
-                // Only WebException is caught; on it the UI thread shows LoadFailedImageSource
-                // instead of a downloaded bitmap.
-                SetFinalImageSource(_downloadFailedImageSource);
+                // On any failure the UI thread shows LoadFailedImageSource instead of a downloaded
+                // bitmap. WebClient removes a file it failed to download; a file left by a failed
+                // write or load is removed here where it can be, so the cache does not reuse it.
+                if (!(e is WebException))
+                {
+                    try
+                    {
+                        File.Delete(downloadTargetFileName);
+                    }
+                    catch (Exception)
+                    {
+                        // still open or locked
+                    }
+                }
+                SetFinalImageSource(downloadFailedImageSource);
             }
 
         }
