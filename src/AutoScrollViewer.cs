@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 
 namespace Braveren.AppFramework.WPF
@@ -94,13 +95,12 @@ namespace Braveren.AppFramework.WPF
             this.Presenter.SetVerticalOffset(this.Presenter.VerticalOffset + pixels);
         }
 
-        ScrollContentPresenter Presenter
+        // The ScrollContentPresenter, or with content scrolling the panel that scrolls itself
+        IScrollInfo Presenter
         {
             get
             {
-                if (this.ScrollInfo is ScrollContentPresenter)
-                    return this.ScrollInfo as ScrollContentPresenter;
-                return null;
+                return this.ScrollInfo;
             }
         }
 

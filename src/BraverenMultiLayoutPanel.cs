@@ -189,7 +189,13 @@ namespace Braveren.AppFramework.WPF
                         }
                         else
                         {
-                            rt = tg.Children[0] as RotateTransform;
+                            rt = tg.Children.Count > 0 ? tg.Children[0] as RotateTransform : null;
+                            if (rt == null)
+                            {
+                                // A group set by others gets the rotation put in front of its own transforms.
+                                rt = new RotateTransform();
+                                tg.Children.Insert(0, rt);
+                            }
                         }
 
                         // Center the item at the end.

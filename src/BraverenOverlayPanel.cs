@@ -170,13 +170,10 @@ namespace Braveren.AppFramework.WPF
         {
             if (IsVisible && _Mode == Mode.Popup)
             {
-                Point origin = PointToScreen(new Point(0, 0));
-
                 foreach (OverlayPopup popup in _OverlayElementPopups.Values)
                 {
-                    Point offset = origin;
-                    offset.X += popup.HorizontalOffset;
-                    offset.Y += popup.VerticalOffset;
+                    // The offsets are device-independent; PointToScreen gives the device pixels SetWindowPos takes
+                    Point offset = PointToScreen(new Point(popup.HorizontalOffset, popup.VerticalOffset));
                     popup.SetPosition(offset);
                 }
             }
@@ -310,6 +307,12 @@ namespace Braveren.AppFramework.WPF
 
         void UpdatePopupLayout()
         {
+            // The call queued by InitializePopup may run after the popups are gone
+            if (_Mode != Mode.Popup)
+            {
+                return;
+            }
+
             if (_Window == null)
             {
                 _Window = Window.GetWindow(this);
@@ -611,6 +614,8 @@ namespace Braveren.AppFramework.WPF
 
         protected override void OnOpened(EventArgs e)
         {
+            base.OnOpened(e);
+
             // avoid moving the popup in the Z order when this call is made
             // it causes the popup to appear on top of the Windows system taskbar
             PresentationSource source = PresentationSource.FromVisual(Child);

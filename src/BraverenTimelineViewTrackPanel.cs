@@ -84,6 +84,8 @@ namespace Braveren.AppFramework.WPF
             double maxHeight = 0;
             IList ItemsList = itemsControl.Items;
 
+            // The visible range is taken from this measure's viewport, not the one of the measure before
+            UpdateScrollData(constraint, _ScrollData.Extent, _ScrollData.Offset);
             CalcVisibleParams( ItemsList );
             int indexRel = VisibleIndexStart;
             int maxDelta = VisibleIndexStart;
@@ -143,6 +145,7 @@ namespace Braveren.AppFramework.WPF
 
             double uiScale = this.UIScale;
             double startX = -this._ScrollData.Offset.X;
+            rect.Y = -this._ScrollData.Offset.Y;
 
             for (int i = 0; i < horzCount; ++i)
             {

@@ -181,7 +181,8 @@ namespace Braveren.AppFramework.WPF
 
 			// Update scroll data
 			Vector offset = _ScrollData.Offset;
-			UpdateScrollData(new Size(constraint.Width, (double)(_VisibleIndexEnd - startIndex + 1)), new Size(totalHeight, itemCount), offset);
+			// The viewport counts the fully shown tracks only, so the last offset shows the last track whole
+			UpdateScrollData(new Size(constraint.Width, (double)Math.Max(1, _VisibleIndexEnd - startIndex)), new Size(totalHeight, itemCount), offset);
 
 			// Unused elements are cleaned up later to avoid constant recreation anew.
 			// We schedule cleanup of unused items for later to avoid design-time collections modification
@@ -205,7 +206,7 @@ namespace Braveren.AppFramework.WPF
 
 			Rect arrangeRect = new Rect(arrangeSize);
 
-			UpdateScrollData(new Size(arrangeSize.Width, (double)(_VisibleIndexEnd - startIndex + 1)), _ScrollData.Extent, _ScrollData.Offset);
+			UpdateScrollData(new Size(arrangeSize.Width, (double)Math.Max(1, _VisibleIndexEnd - startIndex)), _ScrollData.Extent, _ScrollData.Offset);
 
 			GeneratorPosition position = generator.GeneratorPositionFromIndex(startIndex);
 			for (int i = 0; i < position.Index; i++)

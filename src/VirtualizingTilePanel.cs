@@ -275,7 +275,7 @@ namespace Braveren.AppFramework.WPF
             int             childrenPerRow;
 
             if( availableWidth == double.PositiveInfinity )
-                childrenPerRow = Items.Count;
+                childrenPerRow = Math.Max( 1, Items.Count );
             else
                 childrenPerRow = Math.Max( 1, (int) Math.Floor( availableWidth / ChildWidth ) );
 
@@ -1000,6 +1000,15 @@ namespace Braveren.AppFramework.WPF
                     ui = uis[currentUiIndex] as FrameworkElement;
                     ui.Visibility = Visibility.Visible;
                     ui.DataContext = Items[i];
+
+                    // The selector picks the template for this item; the presenter takes the item as content
+                    // too, as it resets its DataContext to its content when it applies a new template.
+                    ContentPresenter    cp = ui as ContentPresenter;
+                    if( cp != null && ItemTemplateSelector != null )
+                    {
+                        cp.Content = Items[i];
+                        cp.ContentTemplate = ItemTemplateSelector.SelectTemplate( Items[i], this );
+                    }
 
                     newItems = true;    // changed the mapping!
                 }

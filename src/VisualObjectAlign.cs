@@ -77,7 +77,8 @@ namespace Braveren.AppFramework.WPF
       /// </summary>
       public static Rect CenterOverRect( Rect objectRect, Rect containerRect )
       {
-         return CenterOverPoint(objectRect, CenterPoint(containerRect));
+         // CenterPoint is relative to the container's top-left corner, so the container's position is added.
+         return CenterOverPoint(objectRect, CenterPoint(containerRect) + (Vector)containerRect.Location);
       }
 
       /// <summary>
