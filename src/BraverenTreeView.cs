@@ -626,7 +626,7 @@ namespace Braveren.AppFramework.WPF
 				if (IDValue == this._DragHandleSelfID)
 				{
 					// If we are in the same container as the one we started from
-					BraverenTreeViewDragData DragData = (BraverenTreeViewDragData)idt.GetData(this._DragDataFormat);
+					BraverenTreeViewDragData DragData = (idt.GetData(this._DragDataFormat) as BraverenTreeViewDragData?).GetValueOrDefault();
 					if ((DragData.Item != null) && (DragData.NodeItemsSource != null))
 					{
                         bool bTreeViewParent = (e.DropFlags == DropFlags.OntoChild);
@@ -664,10 +664,10 @@ namespace Braveren.AppFramework.WPF
 									if (NewItemsSource == DragData.NodeItemsSource && (NewIndex == CurrentIndex))
 										return true;
 								}
-								else
+								// drop onto or into the item itself or one of its descendants: it can't hold itself
+								for (ItemsControl Node = NewNodeItemsSource; Node is BraverenPassiveTreeViewItem; Node = this.GetParentNode(Node))
 								{
-									// drop onto another: it's the same item
-									if (NewNodeItemsSource.DataContext == DragData.Item)
+									if (Node.DataContext == DragData.Item)
 										return true;
 								}
 								

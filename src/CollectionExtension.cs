@@ -70,7 +70,7 @@ namespace Braveren.AppFramework.WPF
 		/// <summary> Provides the collection that was built so far. </summary>
 		public override object ProvideValue (System.IServiceProvider serviceProvider)
 		{
-			return _items;
+			return Items;
 		}
 	}
 
@@ -119,7 +119,7 @@ namespace Braveren.AppFramework.WPF
 			return typeof(Dictionary<,>).MakeGenericType(new Type[] {_keyType, typeArgument});
 		}
 
-		protected virtual void CopyItems(IDictionary oldItems)
+		protected override void CopyItems(object oldItems)
 		{
 			IDictionary dicOld = oldItems as IDictionary;
 			IDictionary dicNew = Items as IDictionary;

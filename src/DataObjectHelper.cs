@@ -2,7 +2,8 @@
  * Wraps drag-and-drop data so that objects which cannot be serialized travel as a small
  * serializable reference. SetDataNonSerialized parks the object in a static dictionary keyed by
  * its format and puts only the format string into the data object. GetData unwraps such a
- * reference back to the stored object and returns any other data unchanged.
+ * reference back to the stored object (null in another app domain or process, where nothing is
+ * stored) and returns any other data unchanged.
  */
 using System;
 using System.Windows;
@@ -56,7 +57,14 @@ namespace Braveren.AppFramework.WPF
 
             public object Data
             {
-                get { return _internalData[_dataFormat]; }
+                get
+                {
+                    // null in another app domain or process, which holds no stored object
+                    object data = null;
+                    if (_internalData != null)
+                        _internalData.TryGetValue(_dataFormat, out data);
+                    return data;
+                }
             }
 
             public SerializableRef(object dataObject, string dataFormat)

@@ -22,9 +22,9 @@ internal class DropFeedbackAdorner : System.Windows.Documents.Adorner
 								bool sizeFeedback, bool clipToContainer )
 		: base( adornedUIElement ) 
 	{
-		_adornerContainer = adornerContainer;
+		_adornerContainer = (adornerContainer != null) ? adornerContainer : adornedUIElement;
 
-		_AdornerLayer = AdornerLayer.GetAdornerLayer( adornerContainer );
+		_AdornerLayer = AdornerLayer.GetAdornerLayer( _adornerContainer );
 		
 		_ContentPresenter = new ContentPresenter();
 		_ContentPresenter.IsHitTestVisible = false;
@@ -64,6 +64,8 @@ internal class DropFeedbackAdorner : System.Windows.Documents.Adorner
 			return;
 
 		_AdornerLayer.Remove( this );
+		if ( _clipFeedbackToContainer )
+			_AdornerLayer.Clip = null;
 		_IsAttached = false;
 	}
 

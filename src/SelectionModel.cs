@@ -66,10 +66,13 @@ namespace Braveren.AppFramework.WPF
                 {
                     this._currentItem = value;
                     this._hasCurrentItem = true;
-                    // Moving the current item clears the active flag, but only CurrentItem is
-                    // announced.
+                    // Moving the current item clears the active flag; IsCurrentItemActive is
+                    // announced after CurrentItem when it was set.
+                    bool wasActive = _isCurrentItemActive;
                     _isCurrentItemActive = false;
                     this.OnPropertyChanged("CurrentItem");
+                    if (wasActive)
+                        this.OnPropertyChanged("IsCurrentItemActive");
                 }
             }
         }

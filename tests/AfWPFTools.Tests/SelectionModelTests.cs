@@ -22,7 +22,7 @@ namespace AfWPFTools.Tests
             Assert.Empty(changes);
 
             model.CurrentItem = "y";
-            Assert.Equal(new[] { "CurrentItem" }, changes);
+            Assert.Equal(new[] { "CurrentItem", "IsCurrentItemActive" }, changes);
             Assert.False(model.IsCurrentItemActive);
             Assert.False(model.IsSelected("y"));
 
