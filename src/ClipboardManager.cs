@@ -321,10 +321,11 @@ namespace Braveren.AppFramework.WPF
 		/// </remarks>
 		public void Deactivate ()
 		{
-			// Clears the shared slot unconditionally, even if a different manager has activated
-			// since; after this the class handlers find no manager and leave CanExecute to other
-			// bindings.
-			_focusedManager = null;
+			// Clears the shared slot only while this manager holds it, so a manager activated since
+			// stays active; after this the class handlers find no manager and leave CanExecute to
+			// other bindings.
+			if (FocusedManager == this)
+				_focusedManager = null;
 			
 			// Update the manager's state.
 			// 

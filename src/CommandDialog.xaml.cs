@@ -69,7 +69,7 @@ namespace Braveren.AppFramework.WPF
             else
                 k = e.Key;
             // vaid key?
-            if (k == System.Windows.Input.Key.LeftAlt || k == System.Windows.Input.Key.RightAlt || k == System.Windows.Input.Key.LeftCtrl || k == System.Windows.Input.Key.RightCtrl)
+            if (k == System.Windows.Input.Key.LeftAlt || k == System.Windows.Input.Key.RightAlt || k == System.Windows.Input.Key.LeftCtrl || k == System.Windows.Input.Key.RightCtrl || k == System.Windows.Input.Key.LeftShift || k == System.Windows.Input.Key.RightShift)
                 return;
             tbNewGesture.Text = "";
             _NewGesture = new ContextGesture("", k, mk);

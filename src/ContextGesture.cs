@@ -72,6 +72,11 @@ namespace Braveren.AppFramework.WPF
                     Gesture = null;
                 }
             }
+            else if (Gesture is SingleKeyGesture)
+            {
+                // No key means no key gesture, so a cleared shortcut is not bound again.
+                Gesture = null;
+            }
         }
         #endregion
 

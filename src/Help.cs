@@ -113,6 +113,15 @@ namespace Braveren.AppFramework.WPF
 
         private static void SetupBinding(UIElement obj, string topic)
         {
+            // A later topic replaces the parameter of the binding added for the first one.
+            foreach (InputBinding old in obj.InputBindings)
+            {
+                if (old.Command == ApplicationCommands.Help && old.CommandTarget == obj)
+                {
+                    old.CommandParameter = topic;
+                    return;
+                }
+            }
             // InputGestures[0] is the Help command's first default gesture, which is F1 in WPF.
             InputBinding ib = new InputBinding(ApplicationCommands.Help, ApplicationCommands.Help.InputGestures[0]);
             ib.CommandParameter = topic;

@@ -112,6 +112,15 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         public static IModel FindModelFrom(IModel startModel, Type toSearchFor, Boolean bRecurse, int index)
         {
+            return FindModelFrom(startModel, toSearchFor, bRecurse, ref index);
+        }
+
+        /// <summary>
+        /// The index is counted down across every subtree searched, so the matches of one nested
+        /// model's subtree count against the index used for the next.
+        /// </summary>
+        internal static IModel FindModelFrom(IModel startModel, Type toSearchFor, Boolean bRecurse, ref int index)
+        {
             // A null start model or a null type returns null without tracing.
             if ((startModel == null) || (toSearchFor == null))
             {
@@ -151,11 +160,10 @@ namespace Braveren.AppFramework.WPF
             // if that doesn't work, via depth first search
             foreach (IModel iModel in startModel.NestedModels)
             {
-                // Each child's own FindModel gets the index as it stands after the direct-children
-                // pass and counts it down separately. Matches inside one child's subtree therefore
-                // do not lower the count used for the next child, and each level that misses
-                // writes its own trace line.
-                IModel searchObj = iModel.FindModel(toSearchFor, bRecurse, index);
+                // Each child's subtree is searched with the index as the search so far has left it
+                // and lowers it further, so the matches inside one child's subtree count against
+                // the next child; each level that misses writes its own trace line.
+                IModel searchObj = FindModelFrom(iModel, toSearchFor, bRecurse, ref index);
                 if (searchObj != null)
                 {
                     return searchObj;

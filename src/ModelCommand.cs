@@ -205,19 +205,21 @@ namespace Braveren.AppFramework.WPF
 			ICommand rtder = CommandRegistry.FindCommandToFire(RemoteCommandName);
 			// Handlers are moved only when the resolved command changes, keeping one subscription
 			// on the current target; the old target is unhooked first so it stops forwarding.
+			// The subscriptions are weak, so a long-lived target does not keep a discarded proxy
+			// alive and its finalizer can take it out of AllRemoteCommands.
 			if (rtder == _LastRememoteCommand)
 				return rtder;
 			if (_LastRememoteCommand != null)
 			{
-				_LastRememoteCommand.CanExecuteChanged -= RemoteExecuteChanged;
+				CanExecuteChangedEventManager.RemoveHandler(_LastRememoteCommand, RemoteExecuteChanged);
 				if (_LastRememoteCommand is StateModelCommand)
-					(_LastRememoteCommand as StateModelCommand).PropertyChanged -= RemotePropertyChanged;
+					PropertyChangedEventManager.RemoveHandler(_LastRememoteCommand as StateModelCommand, RemotePropertyChanged, String.Empty);
 			}
 			if (rtder != null)
 			{
-				rtder.CanExecuteChanged += RemoteExecuteChanged;
+				CanExecuteChangedEventManager.AddHandler(rtder, RemoteExecuteChanged);
 				if (rtder is StateModelCommand)
-					(rtder as StateModelCommand).PropertyChanged += RemotePropertyChanged;
+					PropertyChangedEventManager.AddHandler(rtder as StateModelCommand, RemotePropertyChanged, String.Empty);
 			}
 			_LastRememoteCommand = rtder;
 			return rtder;

@@ -73,14 +73,14 @@ namespace Braveren.AppFramework.WPF
 		{
 			if (m_UserSettingsModified)
 			{
-				this.WriteSettings(m_UserSettingsPath, m_UserDictionary);
-				m_UserSettingsModified = false;
+				if (this.WriteSettings(m_UserSettingsPath, m_UserDictionary))
+					m_UserSettingsModified = false;
 			}
 
 			if (m_AllUserSettingsModified)
 			{
-				this.WriteSettings(m_AllUserSettingsPath, m_AllUserDictionary);
-				m_AllUserSettingsModified = false;
+				if (this.WriteSettings(m_AllUserSettingsPath, m_AllUserDictionary))
+					m_AllUserSettingsModified = false;
 			}
 		}
 
@@ -416,7 +416,7 @@ namespace Braveren.AppFramework.WPF
 
 		#region Classic .NET Settings File Handling
 
-		private void WriteSettings(string filePath, SettingsDictionary dictionary)
+		private bool WriteSettings(string filePath, SettingsDictionary dictionary)
 		{
 			try
 			{
@@ -436,10 +436,12 @@ namespace Braveren.AppFramework.WPF
 					XamlWriter.Save(dictionary, xmlWriter);
 					xmlWriter.Flush();
 				}
+				return true;
 			}
 			catch (Exception e)
 			{
 				System.Diagnostics.Trace.WriteLine(e.ToString());
+				return false;
 			}
 		}
 
@@ -451,7 +453,7 @@ namespace Braveren.AppFramework.WPF
 			{
 				try
 				{
-					using (FileStream fs = new FileStream(filePath, FileMode.Open))
+					using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
 					{
 						dictionary = (SettingsDictionary)XamlReader.Load(fs);
 					}

@@ -220,6 +220,15 @@ namespace Braveren.AppFramework.WPF
         /// <returns> Returns the view or null, if not found.</returns>
         public static IView FindViewFrom(IView startView, string toSearchFor, bool bRecurse, int index)
         {
+            return FindViewFrom(startView, toSearchFor, bRecurse, ref index);
+        }
+
+        /// <summary>
+        /// The index is counted down across every subtree searched, so the matches of one nested
+        /// view's subtree count against the index used for the next.
+        /// </summary>
+        private static IView FindViewFrom(IView startView, string toSearchFor, bool bRecurse, ref int index)
+        {
             if (startView == null | toSearchFor == null)
                 return null;
 
@@ -248,7 +257,7 @@ namespace Braveren.AppFramework.WPF
             IView el = null;
             foreach (IView nestedView in startView.NestedViews)
             {
-                el = FindViewFrom(nestedView, toSearchFor, bRecurse, index);
+                el = FindViewFrom(nestedView, toSearchFor, bRecurse, ref index);
                 if (el != null)
                     return el;
             }
@@ -327,7 +336,7 @@ namespace Braveren.AppFramework.WPF
             IModel mod = null;
             foreach (IModel nestedModel in startModel.NestedModels)
             {
-                mod = nestedModel.FindModel(toSearchFor, true,index);
+                mod = Braveren.AppFramework.WPF.Model.FindModelFrom(nestedModel, toSearchFor, true, ref index);
                 if (mod != null)
                     return mod;
             }

@@ -181,7 +181,7 @@ namespace Braveren.AppFramework.WPF {
 
     public static readonly DependencyProperty JogRangeProperty =
       DependencyProperty.Register("JogRange", typeof(double),
-      typeof(JogShuttle), new UIPropertyMetadata((double)0));
+      typeof(JogShuttle), new UIPropertyMetadata((double)0, RefreshTicks));
     public double JogRange {
       get { return (double)GetValue(JogRangeProperty); }
       set { SetValue(JogRangeProperty, value); }
@@ -293,7 +293,7 @@ namespace Braveren.AppFramework.WPF {
 
     /// <summary>
     /// Rebuilds Ticks at the positions IsValueInPlayTickRange snaps to; it also runs when
-    /// AccelerationStrength changes, since every position depends on it.
+    /// AccelerationStrength or JogRange changes, since every position depends on both.
     /// </summary>
     private void RefreshTicks() {
       Ticks.Clear();

@@ -22,7 +22,7 @@ namespace Braveren.AppFramework.WPF.Skins
 			resRef.Namespace = nameSpace;
 			resRef.ResourceTypeName = resourceTypeName;
 
-      int i = IndexOf(resRef);
+      int i = FindIndex(r => r.ResourceTypeName == resourceTypeName);
       if (i < 0)
       {
         base.Add(resRef);

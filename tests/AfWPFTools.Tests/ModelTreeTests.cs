@@ -83,10 +83,14 @@ namespace AfWPFTools.Tests
             var b = new NodeModel("b", log);
             var c = new LeafModel("c", log);
             var deep = new LeafModel("deep", log);
+            var e = new NodeModel("e", log);
+            var deeper = new LeafModel("deeper", log);
             root.AddNestedModel(a);
             root.AddNestedModel(b);
             root.AddNestedModel(c);
+            root.AddNestedModel(e);
             b.AddNestedModel(deep);
+            e.AddNestedModel(deeper);
 
             Assert.Same(a, root.FindModel(typeof(LeafModel), false));
             Assert.Same(c, root.FindModel(typeof(LeafModel), false, 1));
@@ -94,6 +98,8 @@ namespace AfWPFTools.Tests
             Assert.Same(b, root.FindModel(typeof(NodeModel), false, 1));
             Assert.Null(b.FindModel(typeof(string), true));
             Assert.Same(deep, root.FindModel(typeof(LeafModel), true, 2));
+            // the count carries from b's subtree into e's
+            Assert.Same(deeper, root.FindModel(typeof(LeafModel), true, 3));
         }
 
         [Fact]
