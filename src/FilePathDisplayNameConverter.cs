@@ -137,6 +137,7 @@ namespace Braveren.AppFramework.WPF
 
             iShellFolder.GetDisplayNameOf(idList, ShellAPI.SHGNO.NORMAL, out sTRRET);
             ShellAPI.StrRetToBSTR(ref sTRRET, IntPtr.Zero, out mappedDisplayName);
+            iMalloc.Free(idList);
 
             return new Mapping(mappedPath, mappedDisplayName);
         }

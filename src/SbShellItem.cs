@@ -92,7 +92,7 @@ namespace Braveren.AppFramework.WPF
                     foreach (var item in this.Children)
                     {
                         if(item.PIDL == null || !item.PIDL.IsFolder)
-                        { break; }
+                        { continue; }
                         hasSubfolders = true;
                         break;
                     }
@@ -254,6 +254,7 @@ namespace Braveren.AppFramework.WPF
                 {
                     Shell.ShellAPI.SHGetDesktopFolder(out ppv);
                     folder = (Shell.IShellFolder)Marshal.GetTypedObjectForIUnknown(ppv, typeof(Shell.IShellFolder));
+                    Marshal.Release(ppv);
                 }
                 else
                 {
@@ -283,6 +284,7 @@ namespace Braveren.AppFramework.WPF
                         while (enumerator.Next(1, ref temp, out fetched) == Shell.ShellAPI.S_OK && fetched == 1)
                         {
                             Shell.PIDL pidl = new Shell.PIDL(Shell.PIDL.ILCombine(PIDL.Ptr, temp), false);
+                            Marshal.FreeCoTaskMem(temp);
                             if (uFlags == 0 || (pidl.Attributes & uFlags) == uFlags)
                             {
                                 if (m_Filter == null || m_Filter(pidl))

@@ -234,7 +234,9 @@ namespace Braveren.AppFramework.WPF.Shell
 
         protected void VerifyCheckState()
         {
-            System.Nullable<bool> state = null;
+            // Without child folders the folder keeps its own state; else the first folder seeds it.
+            System.Nullable<bool> state = this.IsChecked;
+            bool isFirstFolder = true;
             for (int i = 0; i < this.Children.Count; ++i)
             {
                 var current = this.Children[i];
@@ -246,9 +248,10 @@ namespace Braveren.AppFramework.WPF.Shell
                 }
 
                 System.Nullable<bool> currentState = folder.IsChecked;
-                if (i == 0)
+                if (isFirstFolder)
                 {
                     state = currentState;
+                    isFirstFolder = false;
                 }
                 else if (state != currentState)
                 {
@@ -306,9 +309,10 @@ namespace Braveren.AppFramework.WPF.Shell
                 }
                 else
                 {
-                    // synchronously fetch the children
-                    UpdateChildFoldersCore(false);                    
+                    // synchronously fetch the children; set valid first, as each new child checked from this
+                    // folder verifies its check state, which reads Children again
                     m_ChildFoldersValid = true;
+                    UpdateChildFoldersCore(false);
                 }
             }
         }
@@ -340,6 +344,7 @@ namespace Braveren.AppFramework.WPF.Shell
                     while ((enumIdList.Next(1, ref pidlRaw, out fetched) == 0) && (fetched == 1))
                     {
                         PIDL childPidl = new PIDL(Braveren.AppFramework.WPF.Shell.PIDL.ILCombine(this.PIDL.Ptr, pidlRaw), false);
+                        Marshal.FreeCoTaskMem(pidlRaw);
 
                         if(childPidl.IsFolder)
                         {
@@ -452,6 +457,7 @@ namespace Braveren.AppFramework.WPF.Shell
                     while ((enumIdList.Next(1, ref pidlRaw, out fetched) == 0) && (fetched == 1))
                     {
                         PIDL childPidl = new PIDL(Braveren.AppFramework.WPF.Shell.PIDL.ILCombine(this.PIDL.Ptr, pidlRaw), false);
+                        Marshal.FreeCoTaskMem(pidlRaw);
 
                         // If no filter or attributes in the filter, enum all item
                         if ((filter == 0) || ((childPidl.Attributes & filter) == filter))

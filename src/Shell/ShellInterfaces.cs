@@ -48,7 +48,7 @@ namespace Braveren.AppFramework.WPF.Shell
         int CompareIDs(IntPtr lParam, IntPtr pidl1, IntPtr pidl2);
 
         [PreserveSig]
-        int CreateViewObject(IntPtr hwndOwner, Guid riid, out IntPtr ppv);
+        int CreateViewObject(IntPtr hwndOwner, ref Guid riid, out IntPtr ppv);
 
         [PreserveSig]
         int GetAttributesOf(uint cidl, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] apidl, ref ShellAPI.SFGAO rgfInOut);
