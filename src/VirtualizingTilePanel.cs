@@ -1201,8 +1201,9 @@ newBinding.Height = 100;
             // Now we have to peek through and get the right element out!
             FrameworkElement        realControl = VisualTreeHelper.GetChild( tempParent, 0 ) as FrameworkElement;
 
-            // By design, this fixup of the alignment properties is done each time the template is instasniated
-            // and the initial size measurement performed in MeasureOverride().
+            // By design, this fixup of the alignment properties is done each time an element is created from
+            // its first template (a template chosen later by the selector keeps it) and the initial size
+            // measurement performed in MeasureOverride().
             tempParent.HorizontalAlignment = realControl.HorizontalAlignment;
             tempParent.VerticalAlignment = realControl.VerticalAlignment;
             tempParent.ClipToBounds = realControl.ClipToBounds;
