@@ -72,19 +72,15 @@ namespace Braveren.AppFramework.WPF {
     }
 
     protected override void OnClick() {
-      if (SelectionMode == SelectionMode.Single) {
-        // A loaded box with a group is registered in it; clicking a box that is already checked
-        // keeps it checked (OnToggle), and the base click raises Click and runs the command.
-        if (SelectionGroup != null) {
-          foreach (GroupCheckBox chk in _checkBoxes[SelectionGroup]) {
-            if (chk != this)
-              chk.IsChecked = false;
-          }
+      // In Single mode a loaded box with a group is registered in it; clicking a box that is
+      // already checked keeps it checked (OnToggle). The base click raises Click and runs the command.
+      if (SelectionMode == SelectionMode.Single && SelectionGroup != null) {
+        foreach (GroupCheckBox chk in _checkBoxes[SelectionGroup]) {
+          if (chk != this)
+            chk.IsChecked = false;
         }
-        base.OnClick();
-      } else {
-        base.OnClick();
       }
+      base.OnClick();
     }
 
     protected override void OnToggle() {
