@@ -3,7 +3,7 @@ using Xunit;
 
 namespace AfWPFTools.Tests
 {
-    public class ImagesTests
+    public class WaveDataTests
     {
         [Fact]
         public void EightBitWaveScalesToTheDistanceFromTheCentre128()
