@@ -132,10 +132,8 @@ namespace AfWPFTools.Tests
 
             Assert.False(root.Shutdown());
             Assert.Equal(new[] { "b" }, log);
-            Assert.Equal(new IModelList { a }, root.NestedModels);
+            Assert.Equal(new List<IModel> { a }, root.NestedModels);
             Assert.Same(root, a.ParentModel);
         }
-
-        private class IModelList : List<IModel> { }
     }
 }
