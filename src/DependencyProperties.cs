@@ -48,7 +48,7 @@ namespace Braveren.AppFramework.WPF
            double maxval = Double.Parse(paramArray[3], System.Globalization.CultureInfo.InvariantCulture);
 
            ValuePropertyBag viewCustomBag = value as ValuePropertyBag;
-           ValuePropertyBag viewBag = (ValuePropertyBag)viewCustomBag.GetProperty<ValuePropertyBag>(ViewGuid);
+           ValuePropertyBag viewBag = viewCustomBag.GetProperty<ValuePropertyBag>(ViewGuid);
 
            if (viewBag == null)
            {
@@ -63,7 +63,7 @@ namespace Braveren.AppFramework.WPF
                viewBag.AddProperty(val);
            }
 
-           return ((val as ValuePropertyDouble) as ValueProperty<Double>).Value;
+           return (val as ValuePropertyDouble).Value;
        }
        public object ConvertBack(object value, Type targetType, object parameter,
            System.Globalization.CultureInfo culture)
@@ -117,7 +117,7 @@ namespace Braveren.AppFramework.WPF
             int maxval = Int32.Parse(paramArray[3]);
 
             ValuePropertyBag viewCustomBag = value as ValuePropertyBag;
-            ValuePropertyBag viewBag = (ValuePropertyBag)viewCustomBag.GetProperty<ValuePropertyBag>(ViewGuid);
+            ValuePropertyBag viewBag = viewCustomBag.GetProperty<ValuePropertyBag>(ViewGuid);
 
             if (viewBag == null)
             {
@@ -132,7 +132,7 @@ namespace Braveren.AppFramework.WPF
                 viewBag.AddProperty(val);
             }
             
-            return ((val as ValuePropertyInt) as ValueProperty<Int32 >).Value;
+            return (val as ValuePropertyInt).Value;
         }
         public object ConvertBack(object value, Type targetType, object parameter,
             System.Globalization.CultureInfo culture)
@@ -184,7 +184,7 @@ namespace Braveren.AppFramework.WPF
             bool defaultval = Boolean.Parse(paramArray[1]);
 
             ValuePropertyBag viewCustomBag = value as ValuePropertyBag;
-            ValuePropertyBag viewBag = (ValuePropertyBag)viewCustomBag.GetProperty<ValuePropertyBag>(ViewGuid);
+            ValuePropertyBag viewBag = viewCustomBag.GetProperty<ValuePropertyBag>(ViewGuid);
 
             if (viewBag == null)
             {
@@ -199,7 +199,7 @@ namespace Braveren.AppFramework.WPF
                 viewBag.AddProperty(val);
             }
 
-            return ((val as ValuePropertyBool) as ValueProperty<Boolean >).Value;
+            return (val as ValuePropertyBool).Value;
         }
         public object ConvertBack(object value, Type targetType, object parameter,
             System.Globalization.CultureInfo culture)
