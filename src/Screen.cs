@@ -73,7 +73,7 @@ namespace Braveren.AppFramework.WPF
             {
                 
                 POINT point2 = new POINT((int)point.X, (int)point.Y);
-                return new Screen(MonitorFromPoint(point2, 2));
+                return new Screen(MonitorFromPoint(point2, MONITOR_DEFAULTTONEAREST));
             }
             return new Screen((IntPtr)PRIMARY_MONITOR);
         }
@@ -99,7 +99,7 @@ namespace Braveren.AppFramework.WPF
                 rect2.Right = (int)rect.Right;
                 rect2.Bottom = (int)rect.Bottom;
 
-                return new Screen(MonitorFromRect(ref rect2, 2));
+                return new Screen(MonitorFromRect(ref rect2, MONITOR_DEFAULTTONEAREST));
             }
             return new Screen((IntPtr)PRIMARY_MONITOR);
         }
@@ -134,7 +134,7 @@ namespace Braveren.AppFramework.WPF
         {
             if (s_MultiMonitorSupport)
             {
-                return new Screen(MonitorFromWindow(hwnd, 2));
+                return new Screen(MonitorFromWindow(hwnd, MONITOR_DEFAULTTONEAREST));
             }
             return new Screen((IntPtr)PRIMARY_MONITOR);
         }
