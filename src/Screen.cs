@@ -246,7 +246,7 @@ namespace Braveren.AppFramework.WPF
             {
                 Screen screen = (Screen)obj;
 
-                if((IntPtr)m_hMonitor == screen.m_hMonitor)
+                if(m_hMonitor == screen.m_hMonitor)
                 {
                     return true;
                 }
