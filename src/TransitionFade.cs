@@ -14,8 +14,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         static TransitionFade()
         {
-            Type ownerType = typeof(TransitionFade);
-            DurationProperty = DependencyProperty.Register("Duration", typeof(Duration), ownerType, new UIPropertyMetadata(Duration.Automatic));
+            DurationProperty = DependencyProperty.Register("Duration", typeof(Duration), typeof(TransitionFade), new UIPropertyMetadata(Duration.Automatic));
             IsNewContentTopmostProperty.OverrideMetadata(typeof(TransitionFade), new FrameworkPropertyMetadata(false));
         }
         
