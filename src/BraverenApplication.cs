@@ -38,10 +38,10 @@ namespace Braveren.AppFramework.WPF
             {
                 Assembly assembly = Assembly.GetEntryAssembly();
                 Attribute attribute = Attribute.GetCustomAttribute(assembly, typeof(AssemblyProductAttribute));
-                AssemblyProductAttribute assemblyFileVersion = attribute as AssemblyProductAttribute;
-                if (assemblyFileVersion != null)
+                AssemblyProductAttribute assemblyProduct = attribute as AssemblyProductAttribute;
+                if (assemblyProduct != null)
                 {
-                    return assemblyFileVersion.Product;
+                    return assemblyProduct.Product;
                 }
                 return null;
             }
