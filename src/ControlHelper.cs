@@ -11,7 +11,7 @@ namespace Braveren.AppFramework.WPF
         /// <summary>
         /// Checks if the default value of the given dependency property is the same as the current value.
         /// </summary>
-        /// <param name="dp">The dependency property to check.</param><param name="fe">The FrameworkElement whose value is checked against the dependency property.</param><param name="fce">The FrameworkContentElement whose value is checked against the dependency property.</param>
+        /// <param name="dp">The dependency property to check.</param><param name="d">The object whose value is checked against the dependency property.</param><param name="fe">Not used.</param><param name="fce">Not used.</param>
         /// <returns>
         /// Returns true if the two values are equal, otherwise false
         /// </returns>

@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 namespace Braveren.AppFramework.WPF
 {
     /// <summary>
-    /// The  MouseUtil class located in InputUtil exposes a unified, stable and platform agnostic interface for  handling mouse input in WPF. 
+    /// The  MouseUtil class exposes a unified, stable and platform agnostic interface for  handling mouse input in WPF. 
     /// </summary>
     public static class MouseUtil
     {

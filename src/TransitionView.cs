@@ -13,7 +13,7 @@ using System.Windows.Controls;
 namespace Braveren.AppFramework.WPF
 {
 	/// <summary>
-	/// Provides a transitional presentation of <see cref="TransitionViewState"/> objects.
+	/// Provides a transitional presentation of the objects set as <see cref="VisibleView"/>.
 	/// </summary>
 	public class TransitionView : Control
 	{
