@@ -13,15 +13,15 @@ namespace Braveren.AppFramework.WPF
 
         #region Dependency Properties
 
-        public static readonly DependencyProperty SbShellItemCheckProperty = DependencyProperty.Register("ShellItemInfo", typeof(ShellItemInfo), typeof(ShellBrowseControl), new FrameworkPropertyMetadata((object)null, new PropertyChangedCallback(OnSbShellItemCheckPropertyChanged)));
+        public static readonly DependencyProperty ShellItemInfoProperty = DependencyProperty.Register("ShellItemInfo", typeof(ShellItemInfo), typeof(ShellBrowseControl), new FrameworkPropertyMetadata((object)null, new PropertyChangedCallback(OnShellItemInfoChanged)));
 
         public ShellItemInfo ShellItemInfo
         {
-            get { return (ShellItemInfo)GetValue(SbShellItemCheckProperty); }
-            set { SetValue(SbShellItemCheckProperty, value); }
+            get { return (ShellItemInfo)GetValue(ShellItemInfoProperty); }
+            set { SetValue(ShellItemInfoProperty, value); }
         }
 
-        private static void OnSbShellItemCheckPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnShellItemInfoChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ShellBrowseControl ctrl = d as ShellBrowseControl;
             ShellItemInfo itemInfo = e.NewValue as ShellItemInfo;
