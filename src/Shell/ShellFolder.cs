@@ -96,7 +96,7 @@ namespace Braveren.AppFramework.WPF.Shell
                     IntPtr bindResultRaw;
                     int result = ShellAPI.GetDesktopFolder().BindToObject(shellPidl.Ptr, IntPtr.Zero, ref ShellAPI.IID_IShellFolder, out bindResultRaw);
 
-                    if (result == 0)
+                    if (result == ShellAPI.S_OK)
                     {
                         this.m_ShellFolder = (IShellFolder)Marshal.GetTypedObjectForIUnknown(bindResultRaw, typeof(IShellFolder));
                     }
@@ -334,14 +334,14 @@ namespace Braveren.AppFramework.WPF.Shell
                     return;
                 }
 
-                int result = m_ShellFolder.EnumObjects((System.IntPtr)0, ShellAPI.SHCONTF.FOLDERS, out enumIdList);
+                int result = m_ShellFolder.EnumObjects(IntPtr.Zero, ShellAPI.SHCONTF.FOLDERS, out enumIdList);
 
-                if (result == 0)
+                if (result == ShellAPI.S_OK)
                 {
                     IntPtr pidlRaw = IntPtr.Zero;
                     int fetched = 0;
                     ShellAPI.SFGAO filter = this.ChildFilter;
-                    while ((enumIdList.Next(1, ref pidlRaw, out fetched) == 0) && (fetched == 1))
+                    while ((enumIdList.Next(1, ref pidlRaw, out fetched) == ShellAPI.S_OK) && (fetched == 1))
                     {
                         PIDL childPidl = new PIDL(Braveren.AppFramework.WPF.Shell.PIDL.ILCombine(this.PIDL.Ptr, pidlRaw), false);
                         Marshal.FreeCoTaskMem(pidlRaw);
@@ -447,14 +447,14 @@ namespace Braveren.AppFramework.WPF.Shell
                     return;
                 }
 
-                int result = m_ShellFolder.EnumObjects((System.IntPtr)0, ShellAPI.SHCONTF.NONFOLDERS, out enumIdList);
+                int result = m_ShellFolder.EnumObjects(IntPtr.Zero, ShellAPI.SHCONTF.NONFOLDERS, out enumIdList);
 
-                if (result == 0)
+                if (result == ShellAPI.S_OK)
                 {
                     IntPtr pidlRaw = IntPtr.Zero;
                     int fetched = 0;
                     ShellAPI.SFGAO filter = this.ChildFilter;
-                    while ((enumIdList.Next(1, ref pidlRaw, out fetched) == 0) && (fetched == 1))
+                    while ((enumIdList.Next(1, ref pidlRaw, out fetched) == ShellAPI.S_OK) && (fetched == 1))
                     {
                         PIDL childPidl = new PIDL(Braveren.AppFramework.WPF.Shell.PIDL.ILCombine(this.PIDL.Ptr, pidlRaw), false);
                         Marshal.FreeCoTaskMem(pidlRaw);
