@@ -126,9 +126,7 @@ namespace Braveren.AppFramework.WPF
 
         protected virtual void OnPathChanged(DependencyPropertyChangedEventArgs e)
         {
-            var pathChanged = PathChanged;
-
-            pathChanged?.Invoke(this, e);
+            PathChanged?.Invoke(this, e);
         }
 
         public event RoutedEventHandler BrowseForPath;

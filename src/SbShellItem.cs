@@ -23,15 +23,13 @@ namespace Braveren.AppFramework.WPF
             IntPtr pidl;
             Shell.ShellAPI.SHGetSpecialFolderLocation(IntPtr.Zero, csidl, out pidl);
 
-            SbShellItem item = new SbShellItem(new Shell.PIDL(pidl, false), config, filter, parent, parentControl, helper);
-            return item;
+            return new SbShellItem(new Shell.PIDL(pidl, false), config, filter, parent, parentControl, helper);
         }
 
         public static SbShellItem CreateForPidl(IntPtr pidl, ShellBrowseConfig config, Predicate<Shell.PIDL> filter,
                             SbShellItem parent, ShellBrowseControl parentControl, IShellBrowseControlHelper helper)
         {
-            SbShellItem item = new SbShellItem(new Shell.PIDL(pidl, false), config, filter, parent, parentControl, helper);
-            return item;
+            return new SbShellItem(new Shell.PIDL(pidl, false), config, filter, parent, parentControl, helper);
         }
 
         //

@@ -42,8 +42,7 @@ namespace Braveren.AppFramework.WPF.Shell
         {
             IntPtr pidlRaw = IntPtr.Zero;
             ShellAPI.SHGetSpecialFolderLocation(IntPtr.Zero, csidl, out pidlRaw);
-            ShellFolder folder = new ShellFolder(new PIDL(pidlRaw, false), parent);
-            return folder;
+            return new ShellFolder(new PIDL(pidlRaw, false), parent);
         }
 
         public ShellFolder(IntPtr parentPidl, IntPtr pidl, ShellFolder parent) : this(new PIDL(Braveren.AppFramework.WPF.Shell.PIDL.ILCombine(parentPidl, pidl), false), parent) { }
