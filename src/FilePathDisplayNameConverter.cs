@@ -121,22 +121,22 @@ namespace Braveren.AppFramework.WPF
             }
         }
 
-        private static Mapping GetMapping(ShellAPI.CSIDL clsIdl, IMalloc iMalloc, IShellFolder iShellFolder)
+        private static Mapping GetMapping(ShellAPI.CSIDL csidl, IMalloc iMalloc, IShellFolder iShellFolder)
         {
             IntPtr idList;
             // Gets the item ID list for the special folder identified by the CSIDL value.
-            ShellAPI.SHGetFolderLocation(IntPtr.Zero, (short)clsIdl, IntPtr.Zero, 0, out idList);
+            ShellAPI.SHGetFolderLocation(IntPtr.Zero, (short)csidl, IntPtr.Zero, 0, out idList);
             string mappedPath, mappedDisplayName;
 
-            ShellAPI.STRRET sTRRET;
+            ShellAPI.STRRET strRet;
             // FORPARSING yields the folder's file-system path, which becomes Path; NORMAL below
             // yields the friendly name used as DisplayName, each converted from STRRET to a
             // string.
-            iShellFolder.GetDisplayNameOf(idList, ShellAPI.SHGNO.FORPARSING, out sTRRET);
-            ShellAPI.StrRetToBSTR(ref sTRRET, IntPtr.Zero, out mappedPath);
+            iShellFolder.GetDisplayNameOf(idList, ShellAPI.SHGNO.FORPARSING, out strRet);
+            ShellAPI.StrRetToBSTR(ref strRet, IntPtr.Zero, out mappedPath);
 
-            iShellFolder.GetDisplayNameOf(idList, ShellAPI.SHGNO.NORMAL, out sTRRET);
-            ShellAPI.StrRetToBSTR(ref sTRRET, IntPtr.Zero, out mappedDisplayName);
+            iShellFolder.GetDisplayNameOf(idList, ShellAPI.SHGNO.NORMAL, out strRet);
+            ShellAPI.StrRetToBSTR(ref strRet, IntPtr.Zero, out mappedDisplayName);
             iMalloc.Free(idList);
 
             return new Mapping(mappedPath, mappedDisplayName);
