@@ -228,15 +228,15 @@ namespace Braveren.AppFramework.WPF.Skins
         {
           // load the Resource
           // A: find the Assembly
-          Assembly Assembly = System.Reflection.Assembly.Load(resRef.AssemblyName);
-          if (Assembly == null)
+          Assembly assembly = Assembly.Load(resRef.AssemblyName);
+          if (assembly == null)
           {
             throw new Exception("Can't find Package Assembly with name: " + resRef.AssemblyName);
           }
 
           // B: find the Resource's Type in the Assembly 
           string searchResName = resRef.Namespace + "." + resRef.ResourceTypeName;
-          Type type = Assembly.GetType(searchResName);
+          Type type = assembly.GetType(searchResName);
           if (type == null)
           {
             throw new Exception("Can't find Resource with name " + searchResName + " in Assembly " + resRef.AssemblyName);
