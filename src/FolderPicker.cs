@@ -191,7 +191,7 @@ namespace Braveren.AppFramework.WPF
     }
 
     /// <summary>
-    /// Interaction logic for folderPicker.xaml
+    /// Interaction logic for FolderPicker.xaml
     /// </summary>
     public partial class FolderPicker : UserControl
     {

@@ -30,7 +30,7 @@ namespace Braveren.AppFramework.WPF.Shell
 
         //
         // Create the desktop IShellFolder. This is the replacement for using
-        // SHGetDesktop which will also get the desktold IShellFolder but doesn't
+        // SHGetDesktopFolder which will also get the desktop IShellFolder but doesn't
         // easily allow us to control lifetime of the cleanup.
         //
         public static ShellFolder CreateDesktop()
