@@ -197,32 +197,32 @@ namespace Braveren.AppFramework.WPF
 
 		public string RemoteCommandName { get; set; }
 
-		private ICommand _LastRememoteCommand;
+		private ICommand _LastRemoteCommand;
 
         /// <returns></returns>
 		private ICommand GetRemoteCommand()
         {          
-			ICommand rtder = CommandRegistry.FindCommandToFire(RemoteCommandName);
+			ICommand remoteCommand = CommandRegistry.FindCommandToFire(RemoteCommandName);
 			// Handlers are moved only when the resolved command changes, keeping one subscription
 			// on the current target; the old target is unhooked first so it stops forwarding.
 			// The subscriptions are weak, so a long-lived target does not keep a discarded proxy
 			// alive and its finalizer can take it out of AllRemoteCommands.
-			if (rtder == _LastRememoteCommand)
-				return rtder;
-			if (_LastRememoteCommand != null)
+			if (remoteCommand == _LastRemoteCommand)
+				return remoteCommand;
+			if (_LastRemoteCommand != null)
 			{
-				CanExecuteChangedEventManager.RemoveHandler(_LastRememoteCommand, RemoteExecuteChanged);
-				if (_LastRememoteCommand is StateModelCommand)
-					PropertyChangedEventManager.RemoveHandler(_LastRememoteCommand as StateModelCommand, RemotePropertyChanged, String.Empty);
+				CanExecuteChangedEventManager.RemoveHandler(_LastRemoteCommand, RemoteExecuteChanged);
+				if (_LastRemoteCommand is StateModelCommand)
+					PropertyChangedEventManager.RemoveHandler(_LastRemoteCommand as StateModelCommand, RemotePropertyChanged, String.Empty);
 			}
-			if (rtder != null)
+			if (remoteCommand != null)
 			{
-				CanExecuteChangedEventManager.AddHandler(rtder, RemoteExecuteChanged);
-				if (rtder is StateModelCommand)
-					PropertyChangedEventManager.AddHandler(rtder as StateModelCommand, RemotePropertyChanged, String.Empty);
+				CanExecuteChangedEventManager.AddHandler(remoteCommand, RemoteExecuteChanged);
+				if (remoteCommand is StateModelCommand)
+					PropertyChangedEventManager.AddHandler(remoteCommand as StateModelCommand, RemotePropertyChanged, String.Empty);
 			}
-			_LastRememoteCommand = rtder;
-			return rtder;
+			_LastRemoteCommand = remoteCommand;
+			return remoteCommand;
 		}
 
 		/// <summary>
