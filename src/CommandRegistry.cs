@@ -328,9 +328,9 @@ namespace Braveren.AppFramework.WPF
                     ActiveViewCommandListsChanged(source, vl, ActiveChangedAction.Loaded);
 
                 if (source is UIElement)
-                    UpdateMenuemplates(vl, (source as UIElement));
+                    UpdateMenuTemplates(vl, (source as UIElement));
 
-                AddMenuemplates(vl);
+                AddMenuTemplates(vl);
             }
         }
 
@@ -717,19 +717,19 @@ namespace Braveren.AppFramework.WPF
         // Need to listen for loaded events and add input gestures to the logical tree then too
         private static void AddHandlers(FrameworkElement e)
         {
-            e.Loaded -= new RoutedEventHandler(OnAttchedObjectLoaded);
-            e.Loaded += new RoutedEventHandler(OnAttchedObjectLoaded);
-            e.Unloaded -= new RoutedEventHandler(OnAttchedObjectUnloaded);
-            e.Unloaded += new RoutedEventHandler(OnAttchedObjectUnloaded);
+            e.Loaded -= new RoutedEventHandler(OnAttachedObjectLoaded);
+            e.Loaded += new RoutedEventHandler(OnAttachedObjectLoaded);
+            e.Unloaded -= new RoutedEventHandler(OnAttachedObjectUnloaded);
+            e.Unloaded += new RoutedEventHandler(OnAttachedObjectUnloaded);
 
             // ensure bindings are kept up to date otherwise and UI events that
             // happen between loading and datacontext being set/updated will
             // use the wrong datacontext.
-            e.DataContextChanged -= new DependencyPropertyChangedEventHandler(OnAttchedObjectDataContextChanged);
-            e.DataContextChanged += new DependencyPropertyChangedEventHandler(OnAttchedObjectDataContextChanged);
+            e.DataContextChanged -= new DependencyPropertyChangedEventHandler(OnAttachedObjectDataContextChanged);
+            e.DataContextChanged += new DependencyPropertyChangedEventHandler(OnAttachedObjectDataContextChanged);
         }
 
-        private static void OnAttchedObjectLoaded(object sender, RoutedEventArgs e)
+        private static void OnAttachedObjectLoaded(object sender, RoutedEventArgs e)
         {
             if (sender is UIElement)
             {
@@ -754,7 +754,7 @@ namespace Braveren.AppFramework.WPF
         // data binding on its ViewCommands and retrigger CanExecutes.
         // Should only happen if datacontext is modified after Loaded
         // event is fired.
-        private static void OnAttchedObjectDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private static void OnAttachedObjectDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (sender is FrameworkElement && e.OldValue != e.NewValue)
             {
@@ -849,7 +849,7 @@ namespace Braveren.AppFramework.WPF
             }
         }
 
-        private static void OnAttchedObjectUnloaded(object sender, RoutedEventArgs e)
+        private static void OnAttachedObjectUnloaded(object sender, RoutedEventArgs e)
         {
             if (sender is UIElement)
             {
@@ -1105,7 +1105,7 @@ namespace Braveren.AppFramework.WPF
         }
 
         // in the cases that we are doing UsingContext, fill in the context
-        private static void UpdateMenuemplates(ViewCommandList vcl, UIElement source)
+        private static void UpdateMenuTemplates(ViewCommandList vcl, UIElement source)
         {
             string Context = RippleContextUp(source);
 
@@ -1122,7 +1122,7 @@ namespace Braveren.AppFramework.WPF
         }
 
         // in the cases that we are doing UsingContext, fill in the context
-        private static bool AddMenuemplates(ViewCommandList vcl)
+        private static bool AddMenuTemplates(ViewCommandList vcl)
         {
             // get templates if any
             bool rv = true;
