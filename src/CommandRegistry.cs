@@ -890,7 +890,7 @@ namespace Braveren.AppFramework.WPF
                         k != null;
                         k = VisualTreeHelper.GetParent(k) as UIElement)
             {
-                ViewCommandList kvcl = GetViewCommands(k as UIElement);
+                ViewCommandList kvcl = GetViewCommands(k);
                 if (kvcl != null)
                 {
                     foreach (ViewCommand rvc in kvcl)
@@ -1080,7 +1080,7 @@ namespace Braveren.AppFramework.WPF
                 {
 
                     // Must match host name if present
-                    if (mt.HostName == null || mt.HostName == (string)listener.Name)
+                    if (mt.HostName == null || mt.HostName == listener.Name)
                     {
                         return true;
                     }
@@ -1200,7 +1200,6 @@ namespace Braveren.AppFramework.WPF
                 bool HostFound = false;
                 foreach (FrameworkElement listener in ContextListeners)
                 {
-                    String Context = RippleContextUp(listener);
                     if (ListenerMatches(listener, t))
                     {
                         HostFound = true;
