@@ -1248,8 +1248,8 @@ namespace Braveren.AppFramework.WPF
             {
                 if (hostItems[i] is UIElement)
                 {
-                    String CC = GetMenuID((UIElement)hostItems[i]);
-                    if (CC != null && CC == ID)
+                    String ItemID = GetMenuID((UIElement)hostItems[i]);
+                    if (ItemID != null && ItemID == ID)
                     {
                         int count = GetMenuDynamicRefCount((UIElement)hostItems[i]);
                         ++count;
@@ -1347,8 +1347,8 @@ namespace Braveren.AppFramework.WPF
             {
                 if (hostItems[i] is UIElement)
                 {
-                    String CC = GetMenuID(hostItems[i] as UIElement);
-                    if (CC != null && CC == ID)
+                    String ItemID = GetMenuID(hostItems[i] as UIElement);
+                    if (ItemID != null && ItemID == ID)
                     {
                         int count = GetMenuDynamicRefCount((UIElement)hostItems[i]);
 
