@@ -22,7 +22,7 @@ namespace Braveren.AppFramework.WPF
             cbConflicts.DataContext = ConflictList;
         }
 
-        private void tchanged(object sender, DataTransferEventArgs e)
+        private void GesturesTargetUpdated(object sender, DataTransferEventArgs e)
         {
             ComboBox src = e.TargetObject as ComboBox;
             if (src == null)
