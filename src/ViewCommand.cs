@@ -123,7 +123,7 @@ namespace Braveren.AppFramework.WPF
         [Localizability(LocalizationCategory.NeverLocalize)]
         public object Parameter
         {
-            get { return (object)GetValue(ParameterProperty); }
+            get { return GetValue(ParameterProperty); }
             set { SetValue(ParameterProperty, value); NotifyPropertyChanged("Parameter"); }
 
         }

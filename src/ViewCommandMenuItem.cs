@@ -114,7 +114,6 @@ namespace Braveren.AppFramework.WPF {
           cmd.RemoteCommandName = _ViewCommandName;
           Command = cmd;
         }
-        DependencyObject parent = VisualTreeHelper.GetParent(this);
         // An empty context ends the lookup, and so does an unregistered gesture, leaving
         // InputGestureText as it was.
         string context = CommandRegistry.RippleContextUp(this);
@@ -127,7 +126,7 @@ namespace Braveren.AppFramework.WPF {
           // The gesture is stored in RegisteredContextGesture so OnUnloaded and the name setter
           // can unsubscribe; the subscription keeps the shortcut text current if the gesture is
           // rebound.
-          cg.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ContextGestureChanged); ;
+          cg.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ContextGestureChanged);
         }
       }
       ContextGesture RegisteredContextGesture = null;
@@ -193,7 +192,7 @@ namespace Braveren.AppFramework.WPF {
     /// 9/99 × 4 ≈ 0.364.
     /// </summary>
     private double ValueToPlaySpeed(double value, double strength) {
-      return Math.Sign(value) * ((Math.Pow(10, Math.Abs(value) * strength) - 1) / (Math.Pow(10, (double)strength) - 1)) * JogRange;
+      return Math.Sign(value) * ((Math.Pow(10, Math.Abs(value) * strength) - 1) / (Math.Pow(10, strength) - 1)) * JogRange;
     }
 
 
@@ -306,7 +305,7 @@ namespace Braveren.AppFramework.WPF {
 
     public static readonly DependencyProperty PlaySpeedTickRangeProperty =
       DependencyProperty.Register("PlaySpeedTickRange", typeof(double),
-      typeof(JogShuttle), new UIPropertyMetadata((double) 0.01, RefreshTicks));
+      typeof(JogShuttle), new UIPropertyMetadata(0.01, RefreshTicks));
     public double PlaySpeedTickRange {
       get { return (double)GetValue(PlaySpeedTickRangeProperty); }
       set { SetValue(PlaySpeedTickRangeProperty, value); }
