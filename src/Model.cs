@@ -152,8 +152,8 @@ namespace Braveren.AppFramework.WPF
             // returning null.
             if (!bRecurse)
             {
-                DebugLog.Traceln(0u, 0u,
-                                                "FindModel({0}) failed!", new object[] { toSearchFor.ToString() } );
+                DebugLog.Traceln(0, 0,
+                                                "FindModel({0}) failed!", toSearchFor.ToString() );
                 return null;
             }
 
@@ -170,8 +170,8 @@ namespace Braveren.AppFramework.WPF
                 }
             }
 
-            DebugLog.Traceln(0u, 0u,
-                                            "FindModel({0}) failed!", new object[] { toSearchFor.ToString() } );
+            DebugLog.Traceln(0, 0,
+                                            "FindModel({0}) failed!", toSearchFor.ToString() );
 
             return null;
         }
