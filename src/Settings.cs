@@ -428,11 +428,11 @@ namespace Braveren.AppFramework.WPF
 				{
 					fs.SetLength(0);
 
-					XmlWriterSettings traceWriterSettings = new XmlWriterSettings();
-					traceWriterSettings.Indent = true;
-					traceWriterSettings.IndentChars = new string(' ', 4);
+					XmlWriterSettings writerSettings = new XmlWriterSettings();
+					writerSettings.Indent = true;
+					writerSettings.IndentChars = new string(' ', 4);
 
-					XmlWriter xmlWriter = XmlWriter.Create(fs, traceWriterSettings);
+					XmlWriter xmlWriter = XmlWriter.Create(fs, writerSettings);
 					XamlWriter.Save(dictionary, xmlWriter);
 					xmlWriter.Flush();
 				}
