@@ -14,7 +14,7 @@ namespace Braveren.AppFramework.WPF
     /// Provides default implementations of the functionality expected by the MVC framework.
     /// This frees the consumer of the class from having to implement it themselves.
     /// </remarks>
-    /// <seealso cref="ModelViewManager.RegisterViewType"/>
+    /// <seealso cref="ModelViewManager.RegisterView"/>
     public class UserControlView : UserControl, IView, IPublicInterface
     {
         private class UCView : View
@@ -43,9 +43,9 @@ namespace Braveren.AppFramework.WPF
         /// Constructor. 
         /// </summary>
         /// <remarks>
-        /// The consumer of this class is required to call RegisterViewType with a subclasss of this class.
+        /// The consumer of this class is required to call RegisterView with a view factory for a subclass of this class.
         /// </remarks>
-        /// <seealso cref="ModelViewManager.RegisterViewType"/>
+        /// <seealso cref="ModelViewManager.RegisterView"/>
         public UserControlView()
         {
             m_View = new UCView(this);
