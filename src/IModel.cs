@@ -96,17 +96,17 @@ namespace Braveren.AppFramework.WPF
         event NestedModelRemovedEventHandler NestedModelRemoved;
 
         /// <summary>
-        /// find this models root parent model object.  If this model is not wired up, the model will return null.
+        /// find this models root parent model object.  If this model has no parent, the model returns itself.
         /// </summary>
         IModel FindRootModel();
 
         /// <summary>
-        /// find this models parent model object.  If this model is not wired up, the model will return null.
+        /// find the first nested model of the given type, searching deeper levels too if bRecurse is set.  Returns null if none is found.
         /// </summary>
         IModel FindModel(Type toSearchFor, bool bRecurse);
 
                 /// <summary>
-        /// find this models parent model object (using a specific index).  If this model is not wired up, or index doesn't exist, the model will return null.
+        /// as above, but returns the match at a specific index (0 for the first).  Returns null if that match doesn't exist.
         /// </summary>
         IModel FindModel(Type toSearchFor, bool bRecurse, int index);
 

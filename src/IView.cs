@@ -132,7 +132,7 @@ namespace Braveren.AppFramework.WPF
         IView FindView(String toSearchFor, bool bRecurse, int index);
 
         /// <summary>
-        /// Find the nearset parent or sibling view with the specified model type.
+        /// Find this view's model, or a model nested in it, of the specified type.
         /// </summary>
         IModel FindModel(Type toSearchFor, bool bRecurse);
         IModel FindModel(Type toSearchFor, bool bRecurse, int index);
