@@ -9,12 +9,11 @@ namespace Braveren.AppFramework.WPF
     public class ViewCommandTemplate
     {
         /// <summary>
-        /// The source content of the XAML
+        /// The command context whose listeners receive the template
         /// </summary>
         public string SourceContext { get; set; }
         /// <summary>
-        /// The Type of control that hosts the ViewCommand. This will be looked up in Application.Current.Windows hierarchy 
-        /// The XAML resource MUST be readable from the Host Type assembly. Will use the host type assembly to find and load the resouce
+        /// The Type of the listener control that hosts the ViewCommand; null matches any type.
         /// </summary>
         public Type HostType { get; set; }
 
