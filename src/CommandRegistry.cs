@@ -1121,7 +1121,7 @@ namespace Braveren.AppFramework.WPF
             }
         }
 
-        // in the cases that we are doing UsingContext, fill in the context
+        // insert the templates into the listeners they match
         private static bool AddMenuTemplates(ViewCommandList vcl)
         {
             // get templates if any

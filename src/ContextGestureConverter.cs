@@ -14,13 +14,13 @@ namespace Braveren.AppFramework.WPF
     public class ContextGestureConverter : IValueConverter
     {
         /// <summary>
-        /// Convert a ContextGesture to SingleKeyGesture::KeyString.
+        /// Convert a ContextGesture to SingleKeyGesture.ToString().
         /// </summary>
         /// <param name="value">Value produced by the binding source.</param>
         /// <param name="targetType">Type of the binding target property.</param>
         /// <param name="parameter">Converter parameter.</param>
         /// <param name="culture">Culture in which to convert.</param>
-        /// <returns>SingleKeyGesture::KeyString or an empty string.</returns>
+        /// <returns>SingleKeyGesture.ToString() or an empty string.</returns>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if (targetType != typeof(System.String))
@@ -55,7 +55,7 @@ namespace Braveren.AppFramework.WPF
         }
 
         /// <summary>
-        /// Convert a SingleKeyGesture::KeyString to a ContextGesture. Not
+        /// Convert a SingleKeyGesture string to a ContextGesture. Not
         /// yet implemented.
         /// </summary>
         /// <param name="value">Value that is produced by the binding target.</param>
