@@ -49,7 +49,7 @@ namespace Braveren.AppFramework.WPF
 
 
 		/// <summary>
-		/// Event for extenally controlling the dragging of ObjectListBox items.
+		/// Event for extenally controlling the dragging of BraverenListBox items.
 		/// </summary>
 		public event CanDragEventHandler CanDrag;
 
@@ -66,7 +66,7 @@ namespace Braveren.AppFramework.WPF
 		public event DraggingEventHandler EndDrag;
 
 		/// <summary>
-		/// This happens when the cursor has moved over the ObjectListView.
+		/// This happens when the cursor has moved over the BraverenListBox.
 		/// Use this to externally control the operations that are allowed.
 		/// </summary>
 		public event CanDropEventHandler CanDrop;
@@ -157,7 +157,7 @@ namespace Braveren.AppFramework.WPF
 
 		#endregion
 		#region DragFeedBackStyle
-		/// <summary>Style to dress up a dragged item (of AdornerControlBase type) during a drag-drop.</summary>
+		/// <summary>Style to dress up a dragged item (of DragFeedbackControl type) during a drag-drop.</summary>
 		public Style DragFeedBackStyle
 		{
 			get { return (Style) GetValue(DragFeedBackStyleProperty); }
@@ -189,7 +189,7 @@ namespace Braveren.AppFramework.WPF
 
 
 		/// <summary>
-		/// Ensure that our ListViewItems and not standard ListViewItems,
+		/// Ensure that our BraverenPassiveListBoxItems and not standard ListBoxItems,
 		/// are used.
 		/// </summary>
 		protected override DependencyObject GetContainerForItemOverride()
@@ -268,7 +268,7 @@ namespace Braveren.AppFramework.WPF
 
 		/// <summary>
 		/// This is the main Drag handler.
-		/// You may still cancel the drag by settings Cancel=true, but everything
+		/// You may still cancel the drag by setting DataObject to null, but everything
 		/// else is taken care of for you.
 		/// </summary>
 		protected virtual void OnBeginDrag (object sender, DraggingEventArgs e)
@@ -281,7 +281,7 @@ namespace Braveren.AppFramework.WPF
 			if (feedbackRoot || feedbackChild)
 			{// style shadow on the drag handler
 				// Create the drag feedback from the UI-Elements that are currently
-				// selected in the ObjectListBox.
+				// selected in the BraverenListBox.
 				// The representation of a ListBox that is created automatically is very
 				// small when the height of the items is small too, so we manually create
 				// the drag feedback here.
@@ -426,11 +426,11 @@ namespace Braveren.AppFramework.WPF
 				e.DragEventArgs.Handled = true;
 				e.Handled = true; // this is a way this event can be handled by derived classes
 			}
-		} // OnCanDropRepeated
+		} // OnCanDropRepeatedCore
 
 		void OnDroppedCore(object sender, DropEventArgs e)
 		{
-			// only operations in ObjectListBox are supported
+			// only operations in BraverenListBox are supported
 			if (IsDragHandleSelf && DragHandleSelfDropped(e)) return;
 
 			// Allow external component to handle the data and remove it,
