@@ -288,7 +288,7 @@ namespace Braveren.AppFramework.WPF
 				// prepare feedback
 				//   for each OntoChild or BesideChild,
 				//   drag feedback is determined by selection.
-				List<UIElement> childeren = new List<UIElement>();
+				List<UIElement> children = new List<UIElement>();
 
 				// Show at most the preferred maximum number of ListBoxItems as part of the drop feedback
 				ItemContainerGenerator icg = ItemContainerGenerator;
@@ -298,19 +298,19 @@ namespace Braveren.AppFramework.WPF
 					ListBoxItem lbi = icg.ContainerFromItem(selectedItems[i]) as ListBoxItem;
 					if (null == lbi) continue;
 
-					if (feedbackRoot) childeren.Add(lbi);
+					if (feedbackRoot) children.Add(lbi);
 					else if (feedbackChild)
 					{
 						ContentPresenter cp = VisualTree.FindAssignableChild<ContentPresenter>(lbi);
 						if (null == cp) continue;
 						if (VisualTreeHelper.GetChildrenCount(cp) > 0 &&
-						    VisualTreeHelper.GetChild(cp, 0) is UIElement element) childeren.Add(element);
+						    VisualTreeHelper.GetChild(cp, 0) is UIElement element) children.Add(element);
 					}
 				}
 
-				if (childeren.Count > 0)
+				if (children.Count > 0)
 				{
-					DragFeedbackControl feedback = new DragFeedbackControl(childeren, SelectedItems.Count);
+					DragFeedbackControl feedback = new DragFeedbackControl(children, SelectedItems.Count);
 					if (null != DragFeedBackStyle) feedback.Style = DragFeedBackStyle;
 					e.DragFeedback = feedback;
 				} // have some feedback to show.
