@@ -76,13 +76,13 @@ namespace Braveren.AppFramework.WPF
 			/// \brief Item currently flagged for a drag operation.
 			/// \par Item:
 			/// Item currently flagged for a drag-drop operation. Set in
-			/// BraverenTreeView.OnBeginDrag(object sender, DraggableEventArgs e) from the
+			/// BraverenTreeView.OnBeginDrag(object sender, DraggingEventArgs e) from the
 			/// selection by default.
 			public object Item;
 			/// \brief Parent node items source;
 			/// \par NodeItemsSource:
 			/// Items source of the parent node of the dragged item. Set in
-			/// BraverenTreeView.OnBeginDrag(object sender, DraggableEventArgs e).
+			/// BraverenTreeView.OnBeginDrag(object sender, DraggingEventArgs e).
 			public IList NodeItemsSource;
 		};
 		#endregion
@@ -358,8 +358,8 @@ namespace Braveren.AppFramework.WPF
 				e.AllowedEffects = DragDropEffects.Copy;
 			}
 
-			//	If this BraverenTreeView is pre-set to allow a DragHandleSelf drop and the client application
-			//	hasn't overloaded the beginSelfDrag callback, we delve into a bit of chicanery here and
+			//	If this BraverenTreeView is pre-set to allow a DragHandleSelf drop (also when the client application
+			//	handles BeginDrag), we delve into a bit of chicanery here and
 			//	place some extra data in the IDataObject. This extra data fragment enables us to determine
 			//	that we are dealing with an BraverenTreeView item being dropped on another one and so we can do
 			//	some interesting things - decide if the drop is in the same TreeView, and move the dragged
@@ -611,8 +611,8 @@ namespace Braveren.AppFramework.WPF
 		/// <returns>True if the drop was handled by this tree view, otherwise false.</returns>
 		private bool DragHandleSelfDropped(DropEventArgs e)
 		{
-			// OnStringDrop and OnCollectionDrop set DropFlags to None since they're not
-			// even TreeViewItem supplanted drops.
+			// SetupDropEventsArgs sets DropFlags to None when the drop is over neither this
+			// tree view nor one of its items.
 			if (e.DropFlags == DropFlags.None)
 				return true;
 
@@ -693,7 +693,7 @@ namespace Braveren.AppFramework.WPF
 
 					}
 
-					// don't want to receive OnStringDrop type messages
+					// the drag came from this tree view: it is handled here
 					return true;
 				}
 			}
