@@ -296,18 +296,18 @@ namespace Braveren.AppFramework.WPF
 			bool presetChildFeedback = (this._AllowDragFlags & DragFlags.PresetFeedbackChild) != 0;
 			if (presetRootFeedback || presetChildFeedback)
 			{
-				BraverenPassiveTreeViewItem todi = e.RelatedSource as BraverenPassiveTreeViewItem;
-				if (todi != null)
+				BraverenPassiveTreeViewItem treeViewItem = e.RelatedSource as BraverenPassiveTreeViewItem;
+				if (treeViewItem != null)
 				{
 					if (presetRootFeedback)
 					{
-						DragFeedbackControl dfc = new DragFeedbackControl(todi);
+						DragFeedbackControl dfc = new DragFeedbackControl(treeViewItem);
 						e.DragFeedback = dfc;
-						e.DragFeedbackPlacementTarget = todi;
+						e.DragFeedbackPlacementTarget = treeViewItem;
 					}
 					else if (presetChildFeedback)
 					{
-						ContentPresenter cp = VisualTree.FindAssignableChild<ContentPresenter>(todi);
+						ContentPresenter cp = VisualTree.FindAssignableChild<ContentPresenter>(treeViewItem);
 						if (cp != null)
 						{
 							int childCount = VisualTreeHelper.GetChildrenCount(cp);
