@@ -318,8 +318,7 @@ namespace Braveren.AppFramework.WPF
 								{
 									DragFeedbackControl dfc = new DragFeedbackControl(childElement);
 									e.DragFeedback = dfc;
-									Point ptRelatedPosition = e.MouseEventArgs.GetPosition(childElement);
-									e.DragFeedbackOffset = new Point(ptRelatedPosition.X, ptRelatedPosition.Y);
+									e.DragFeedbackOffset = e.MouseEventArgs.GetPosition(childElement);
 								}
 							}
 						}
