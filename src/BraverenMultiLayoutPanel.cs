@@ -168,7 +168,7 @@ namespace Braveren.AppFramework.WPF
                     double angle = 0;
                     for (int i = itemCount - 1; i >= 0; i--)
                     {
-                        UIElement item = items[i] as UIElement;
+                        UIElement item = items[i];
 
                         // Only create a new transform if an existing one doesn't exist.
                         RotateTransform rt = null;
@@ -218,7 +218,7 @@ namespace Braveren.AppFramework.WPF
                     // at (0, 0), (5, 5) and (10, 10).
                     for (int i = itemCount - 1; i >= 0; i--)
                     {
-                        UIElement item = items[i] as UIElement;
+                        UIElement item = items[i];
                         item.Arrange(new Rect(iconPile, item.DesiredSize));
                         iconPile.Offset(_PileOffsetX, _PileOffsetY);
                     }
