@@ -62,7 +62,7 @@ namespace Braveren.AppFramework.WPF
             // Every child is measured against the panel's full constraint, so its desired size
             // leaves out the room taken by offsets or rotation; that room is added afterwards.
             Size result = constraint;
-            Size desizedSize = new Size();
+            Size desiredSize = new Size();
 
             LayoutType layoutType = LayoutType;
             int itemCount = items.Count;
@@ -76,8 +76,8 @@ namespace Braveren.AppFramework.WPF
                         // Measure the child.
                         item.Measure(result);
                         Size itemDesiredSize = item.DesiredSize;
-                        desizedSize.Width    = Math.Max(desizedSize.Width, itemDesiredSize.Width);
-                        desizedSize.Height   = Math.Max(desizedSize.Height, itemDesiredSize.Height);
+                        desiredSize.Width    = Math.Max(desiredSize.Width, itemDesiredSize.Width);
+                        desiredSize.Height   = Math.Max(desiredSize.Height, itemDesiredSize.Height);
                     }
                     
                     // A single child gets no compensation, because arrange leaves the last child,
@@ -85,8 +85,8 @@ namespace Braveren.AppFramework.WPF
                     if (itemCount > 1)
                     {
                         // Compensate for the rotation of the random pile layout.
-                        double halfWidth = 0.5 * desizedSize.Width;
-                        double halfHeight = 0.5 * desizedSize.Height;
+                        double halfWidth = 0.5 * desiredSize.Width;
+                        double halfHeight = 0.5 * desiredSize.Height;
 
                         // Fifteen degrees converted to radians, about 0.2618.
                         const double maxRadianAngle = _cMaxRandomPileRotate * Math.PI / 180;
@@ -97,8 +97,8 @@ namespace Braveren.AppFramework.WPF
                         double offsetWidth  = 2 * (Math.Cos(maxRadianAngle) * halfWidth  - Math.Sin(maxRadianAngle) * halfHeight);
                         double offsetHeight = 2 * (Math.Sin(maxRadianAngle) * halfWidth  + Math.Cos(maxRadianAngle) * halfHeight);
 
-                        desizedSize.Width   = Math.Max(desizedSize.Width, offsetWidth);
-                        desizedSize.Height  = Math.Max(desizedSize.Height, offsetHeight);
+                        desiredSize.Width   = Math.Max(desiredSize.Width, offsetWidth);
+                        desiredSize.Height  = Math.Max(desiredSize.Height, offsetHeight);
 
                         // The same corner turned the other way; for 100 x 60 this gives about
                         // 112.1 x 32.1, so the final size is about 112.1 x 83.8, the larger value
@@ -106,8 +106,8 @@ namespace Braveren.AppFramework.WPF
                         offsetWidth         = 2 * (Math.Cos(-maxRadianAngle) * halfWidth  - Math.Sin(-maxRadianAngle) * halfHeight);
                         offsetHeight        = 2 * (Math.Sin(-maxRadianAngle) * halfWidth  + Math.Cos(-maxRadianAngle) * halfHeight);
 
-                        desizedSize.Width   = Math.Max(desizedSize.Width, offsetWidth);
-                        desizedSize.Height  = Math.Max(desizedSize.Height, offsetHeight);
+                        desiredSize.Width   = Math.Max(desiredSize.Width, offsetWidth);
+                        desiredSize.Height  = Math.Max(desiredSize.Height, offsetHeight);
                     }
                     break;
 
@@ -117,8 +117,8 @@ namespace Braveren.AppFramework.WPF
                         // Measure the child.
                         item.Measure(result);
                         Size itemDesiredSize = item.DesiredSize;
-                        desizedSize.Width    = Math.Max(desizedSize.Width, itemDesiredSize.Width);
-                        desizedSize.Height   = Math.Max(desizedSize.Height, itemDesiredSize.Height);
+                        desiredSize.Width    = Math.Max(desiredSize.Width, itemDesiredSize.Width);
+                        desiredSize.Height   = Math.Max(desiredSize.Height, itemDesiredSize.Height);
                     }
 
                     // One child adds nothing; three 100 x 60 children measure as 110 x 70, the
@@ -129,14 +129,14 @@ namespace Braveren.AppFramework.WPF
                         // Add the offset required to display the multiple items.
                         // Each item is offset by _PileOffsetX and _PileOffsetY,
                         // so (itemCount - 1) * offset in each direction
-                        desizedSize.Width  += (itemCount - 1) * _PileOffsetX;
-                        desizedSize.Height += (itemCount - 1) * _PileOffsetY;
+                        desiredSize.Width  += (itemCount - 1) * _PileOffsetX;
+                        desiredSize.Height += (itemCount - 1) * _PileOffsetY;
                     }
                     break;
             }
 
             // Return required size.
-            return desizedSize;         
+            return desiredSize;         
         }
 
 
