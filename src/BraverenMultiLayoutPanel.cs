@@ -208,7 +208,7 @@ namespace Braveren.AppFramework.WPF
                         // Next(30) yields 0 to 29, so angles run from -15 to 14 degrees; a new
                         // generator is made on each arrange pass, so the angles are drawn again
                         // every pass.
-                        angle = random.Next(30) - _cMaxRandomPileRotate; // -cMaxRandomPileRotage to cMaxRandomPileRotate
+                        angle = random.Next(30) - _cMaxRandomPileRotate; // -_cMaxRandomPileRotate to _cMaxRandomPileRotate - 1
                     }
                     break;
 
