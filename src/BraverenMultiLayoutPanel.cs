@@ -150,7 +150,6 @@ namespace Braveren.AppFramework.WPF
             UIElementCollection items = Children;
 
             LayoutType layoutType = LayoutType;
-            Rect iconRect         = new Rect(0, 0, 0, 0);
             // Every child of the random pile is centered on this point of the final size, not
             // placed at the origin.
             Point center          = VisualObjectAlign.CenterPoint(finalSize);
