@@ -250,8 +250,6 @@ namespace Braveren.AppFramework.WPF
 
             foreach (FrameworkElement element in _OverlayElements.Keys)
             {
-                LayoutInformation layoutInformation = _OverlayElements[element];
-
                 element.Measure(size);
 
                 OverlayPopup popup = new OverlayPopup();
