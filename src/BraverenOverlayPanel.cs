@@ -605,7 +605,7 @@ namespace Braveren.AppFramework.WPF
         const int SWP_NOZORDER = 0x0004;
         const int SWP_NOACTIVATE = 0x0010;
 
-        MethodInfo _sPopupRepositonMethodInfo;
+        MethodInfo _repositionMethodInfo;
 
         [DllImport("user32")]
         static extern int SetWindowPos(IntPtr hwnd, IntPtr hwndInsertAfter, int x, int y, int cx, int cy, int wFlags);
@@ -624,14 +624,14 @@ namespace Braveren.AppFramework.WPF
 
         public void UpdatePosition()
         {
-            if (_sPopupRepositonMethodInfo == null)
+            if (_repositionMethodInfo == null)
             {
-                _sPopupRepositonMethodInfo = GetType().GetMethod("Reposition", BindingFlags.NonPublic | BindingFlags.Instance);
+                _repositionMethodInfo = GetType().GetMethod("Reposition", BindingFlags.NonPublic | BindingFlags.Instance);
             }
 
-            if (_sPopupRepositonMethodInfo != null)
+            if (_repositionMethodInfo != null)
             {
-                _sPopupRepositonMethodInfo.Invoke(this, null);
+                _repositionMethodInfo.Invoke(this, null);
             }
         }
 
