@@ -35,10 +35,10 @@ namespace Braveren.AppFramework.WPF
         public static object GetData(System.Windows.IDataObject dataObject, string format)
         {
             object data = dataObject.GetData(format);
-            SerializableRef ref1 = data as SerializableRef;
-            if (ref1 != null)
+            SerializableRef reference = data as SerializableRef;
+            if (reference != null)
             {
-                return ref1.Data;
+                return reference.Data;
             }
             return data;
         }
