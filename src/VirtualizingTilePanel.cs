@@ -652,7 +652,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         private void InstallScrollHandlers()
         {
-            DependencyObject    cur = (DependencyObject) this;
+            DependencyObject    cur = this;
             do
             {
                 cur = VisualTreeHelper.GetParent( cur );
