@@ -863,8 +863,8 @@ namespace Braveren.AppFramework.WPF
             } while( scr != null );
 
             // Calculate the scrolling offset & viewport bounds.
-            double songTileVpWidth = panelSizeRect.X - panelBounds.X;
-            double songTileVpHeight = panelSizeRect.Y - panelBounds.Y;
+            double viewportWidth = panelSizeRect.X - panelBounds.X;
+            double viewportHeight = panelSizeRect.Y - panelBounds.Y;
 
             //------ Reverse the stacking of transforms in enclosing controls
             foreach( Transform t in transforms )
@@ -877,13 +877,13 @@ namespace Braveren.AppFramework.WPF
             double horzOffset = scrolledPos.X;
 
             Dbg.Traceln( Dbg.Category.Controls, Dbg.Level.Verbose, "VirtualizingTilePanel", "calculated viewport size: "
-                    + songTileVpWidth + " x " + songTileVpHeight + ", offset = " + horzOffset + ", " + vertOffset );
+                    + viewportWidth + " x " + viewportHeight + ", offset = " + horzOffset + ", " + vertOffset );
 
             // Now see if the viewport is visible.
-            if( (vertOffset < panelSize.Height) && (vertOffset + songTileVpHeight >= 0) &&
-                    (horzOffset < panelSize.Width) && (horzOffset + songTileVpWidth >= 0) )
+            if( (vertOffset < panelSize.Height) && (vertOffset + viewportHeight >= 0) &&
+                    (horzOffset < panelSize.Width) && (horzOffset + viewportWidth >= 0) )
             {
-                GetVisibleRange( panelSize, songTileVpWidth, songTileVpHeight, horzOffset, vertOffset,
+                GetVisibleRange( panelSize, viewportWidth, viewportHeight, horzOffset, vertOffset,
                         out newFirstVisibleItemIndex, out newLastVisibleItemIndex,
                         out newColumnsVisible, out newRowsVisible, out visibleItemCount );
             }
