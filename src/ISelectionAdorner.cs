@@ -45,7 +45,7 @@ namespace Braveren.AppFramework.WPF
         IEnumerable<TDataItem> GetSelectableItems(TVisual testElement, HitTestParameters adornedParam, HitTestParameters hitParam);
 
         /// <summary>
-        /// This method is called by the SelectionAdorner when the RouteId requires moving to a new "sister" control for
+        /// This method is called by the SelectionAdorner when the navigation point requires moving to a new "sister" control for
         /// the current origin visual.
         /// </summary>
         void Navigate(TVisual originElement, TDataItem originItem, SelectionAdornerNavigationPoint nav, object param, out TVisual visual, out TDataItem item);
