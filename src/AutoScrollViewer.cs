@@ -43,7 +43,7 @@ namespace Braveren.AppFramework.WPF
         DispatcherTimer _scrollResetTimer;
 
         /// <summary>
-        /// The amoun tof drag over events needed until the scrolling is started. This is to be used, when
+        /// The amount of drag over events needed until the scrolling is started. This is to be used, when
         /// the dependend process is slow and the scrolling would not be smooth enough.
         /// </summary>
         public int ScrollDelay
