@@ -166,7 +166,7 @@ namespace Braveren.AppFramework.WPF
       }
 
       // ----------------------
-      //  Mouse position stuff
+      //  Screen bounds stuff
       // ----------------------
 
       /// <summary>
