@@ -76,13 +76,13 @@ namespace Braveren.AppFramework.WPF
 			/// \brief Item currently flagged for a drag operation.
 			/// \par Item:
 			/// Item currently flagged for a drag-drop operation. Set in
-			/// BraverenTreeView.OnBeginDrag(object sender, DraggableEventArgs e) from the
+			/// BraverenTreeView.OnBeginDrag(object sender, DraggingEventArgs e) from the
 			/// selection by default.
 			public object Item;
 			/// \brief Parent node items source;
 			/// \par NodeItemsSource:
 			/// Items source of the parent node of the dragged item. Set in
-			/// BraverenTreeView.OnBeginDrag(object sender, DraggableEventArgs e).
+			/// BraverenTreeView.OnBeginDrag(object sender, DraggingEventArgs e).
 			public IList NodeItemsSource;
 		};
 		#endregion
@@ -296,18 +296,18 @@ namespace Braveren.AppFramework.WPF
 			bool presetChildFeedback = (this._AllowDragFlags & DragFlags.PresetFeedbackChild) != 0;
 			if (presetRootFeedback || presetChildFeedback)
 			{
-				BraverenPassiveTreeViewItem todi = e.RelatedSource as BraverenPassiveTreeViewItem;
-				if (todi != null)
+				BraverenPassiveTreeViewItem treeViewItem = e.RelatedSource as BraverenPassiveTreeViewItem;
+				if (treeViewItem != null)
 				{
 					if (presetRootFeedback)
 					{
-						DragFeedbackControl dfc = new DragFeedbackControl(todi);
+						DragFeedbackControl dfc = new DragFeedbackControl(treeViewItem);
 						e.DragFeedback = dfc;
-						e.DragFeedbackPlacementTarget = todi;
+						e.DragFeedbackPlacementTarget = treeViewItem;
 					}
 					else if (presetChildFeedback)
 					{
-						ContentPresenter cp = VisualTree.FindAssignableChild<ContentPresenter>(todi);
+						ContentPresenter cp = VisualTree.FindAssignableChild<ContentPresenter>(treeViewItem);
 						if (cp != null)
 						{
 							int childCount = VisualTreeHelper.GetChildrenCount(cp);
@@ -318,8 +318,7 @@ namespace Braveren.AppFramework.WPF
 								{
 									DragFeedbackControl dfc = new DragFeedbackControl(childElement);
 									e.DragFeedback = dfc;
-									Point ptRelatedPosition = e.MouseEventArgs.GetPosition(childElement);
-									e.DragFeedbackOffset = new Point(ptRelatedPosition.X, ptRelatedPosition.Y);
+									e.DragFeedbackOffset = e.MouseEventArgs.GetPosition(childElement);
 								}
 							}
 						}
@@ -358,8 +357,8 @@ namespace Braveren.AppFramework.WPF
 				e.AllowedEffects = DragDropEffects.Copy;
 			}
 
-			//	If this BraverenTreeView is pre-set to allow a DragHandleSelf drop and the client application
-			//	hasn't overloaded the beginSelfDrag callback, we delve into a bit of chicanery here and
+			//	If this BraverenTreeView is pre-set to allow a DragHandleSelf drop (also when the client application
+			//	handles BeginDrag), we delve into a bit of chicanery here and
 			//	place some extra data in the IDataObject. This extra data fragment enables us to determine
 			//	that we are dealing with an BraverenTreeView item being dropped on another one and so we can do
 			//	some interesting things - decide if the drop is in the same TreeView, and move the dragged
@@ -611,8 +610,8 @@ namespace Braveren.AppFramework.WPF
 		/// <returns>True if the drop was handled by this tree view, otherwise false.</returns>
 		private bool DragHandleSelfDropped(DropEventArgs e)
 		{
-			// OnStringDrop and OnCollectionDrop set DropFlags to None since they're not
-			// even TreeViewItem supplanted drops.
+			// SetupDropEventsArgs sets DropFlags to None when the drop is over neither this
+			// tree view nor one of its items.
 			if (e.DropFlags == DropFlags.None)
 				return true;
 
@@ -693,7 +692,7 @@ namespace Braveren.AppFramework.WPF
 
 					}
 
-					// don't want to receive OnStringDrop type messages
+					// the drag came from this tree view: it is handled here
 					return true;
 				}
 			}
