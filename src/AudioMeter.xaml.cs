@@ -416,7 +416,7 @@ namespace Braveren.AppFramework.WPF
 
 			// A peak of 0 means no held peak, so no mark is drawn.
 			if (Peak > 0)
-				Paint(chan, Peak - 0.025, Peak, true);  // update peak indicator
+				Paint(chan, Peak - _PeakWidth, Peak, true);  // update peak indicator
 			_CI[chan].Peak = Peak;
 		}
 
