@@ -241,9 +241,9 @@ namespace Braveren.AppFramework.WPF
 			if (_Yofs > 0)
 				MemSet(p, 0, (uint)(_Yofs * nWidth * 4));
 
-			int zzz = _Yofs + (_ChH * Channels) + (_GapH * (Channels - 1));
-			if (zzz < nHeight)
-				MemSet((p + (zzz * nWidth)), 0, (uint)((nHeight - zzz) * nWidth * 4));
+			int barsEnd = _Yofs + (_ChH * Channels) + (_GapH * (Channels - 1));
+			if (barsEnd < nHeight)
+				MemSet((p + (barsEnd * nWidth)), 0, (uint)((nHeight - barsEnd) * nWidth * 4));
 
 			MeterImage.Source = _BitMap.IoBitmap;
 			// New state for the new bitmap, where every bar starts unlit at level 0.
