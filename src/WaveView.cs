@@ -91,23 +91,23 @@ namespace Braveren.AppFramework.WPF
             UInt32[] Buffer = new UInt32[bitmapStrideBytes * PixHeight / 4];
 
 
-            long bit16 = wd.Format.wBitsPerSample / 8;
-            long ch2 = wd.Format.nChannels;
+            long bytesPerSample = wd.Format.wBitsPerSample / 8;
+            long channels = wd.Format.nChannels;
             // Start frame of the chunk: at 100 pixels per second and 44100 Hz, an offset of 600
             // pixels is 6 s, or frame 264600; a 300 pixel chunk covers 132300 frames, 441 per
             // column.
             long StartSmp = (long)((xPixOfs / PixPerSec) * wd.Format.nSamplesPerSec + 0.5);
             long SmpCount = (long)((PixWidth / PixPerSec) * wd.Format.nSamplesPerSec + 0.5);
             double DiffSmp = (double)SmpCount / (double)PixWidth;
-            // PixHeight / ch2 divides an int by a long before widening, so a 101 pixel height with
+            // PixHeight / channels divides an int by a long before widening, so a 101 pixel height with
             // two channels gives lanes of 50; Mag scales MaxVal to half a lane.
-            double YScale = PixHeight / ch2;
+            double YScale = PixHeight / channels;
             double Mag = YScale / 2 / wd.MaxVal;
 
-            long Add = bit16 * ch2;
+            long Add = bytesPerSample * channels;
 
             DebugLog.Traceln(0, 0, "Paint Waveform {0}x{1}", PixWidth, PixHeight);
-            for (int c = 0; c < ch2; c++)
+            for (int c = 0; c < channels; c++)
             {
                 for (int xp = 0; xp < PixWidth; xp++)
                 {
@@ -116,9 +116,9 @@ namespace Braveren.AppFramework.WPF
                     // Frames are interleaved, so a byte offset is (channel + frame * channels) *
                     // bytes per sample; for 16-bit stereo, frame 10 of channel 1 starts at byte
                     // 42.
-                    CurPos = (c + CurPos * ch2) * bit16;
+                    CurPos = (c + CurPos * channels) * bytesPerSample;
                     long NextPos = StartSmp + (long)(DiffSmp * (xp + 1));
-                    NextPos = (c + NextPos * ch2) * bit16;
+                    NextPos = (c + NextPos * channels) * bytesPerSample;
                     // Once a column's range would end past the data, the rest of this channel's
                     // columns are left transparent.
                     if (NextPos > wd.PCMData.Length) break;
@@ -127,7 +127,7 @@ namespace Braveren.AppFramework.WPF
                         short smp;
                         // Two-byte samples are combined little-endian; one-byte samples are unsigned
                         // and centred on 128, so 128 is taken as silence.
-                        if (bit16 == 2)
+                        if (bytesPerSample == 2)
                             smp = (short)(wd.PCMData[p] | (wd.PCMData[p + 1] << 8));
                         else
                             smp = (short)(wd.PCMData[p] - 128);
