@@ -226,7 +226,7 @@ namespace Braveren.AppFramework.WPF
             {
                 int wavex = WavePixPer * i;
                 if (i == WaveCan - 1)
-                    WavePixPer = (int)pixLen - wavex;
+                    WavePixPer = pixLen - wavex;
 
                 Rectangle rect = new Rectangle();
                 rect.Width = WavePixPer;
