@@ -219,17 +219,17 @@ namespace Braveren.AppFramework.WPF
             // Chunks are about two view widths wide: an 800 pixel view at 80 pixels per second
             // over 60 s gives pixLen 4800, and 4800/800/2 = 3 chunks of 1600 pixels; the last
             // chunk takes any remainder.
-            int WaveCan = Math.Max(1, (int)((pixLen / ActualWidth) / 2));
-            int WavePixPer = pixLen / WaveCan;
+            int chunkCount = Math.Max(1, (int)((pixLen / ActualWidth) / 2));
+            int chunkWidth = pixLen / chunkCount;
 
-            for (int i = 0; i < WaveCan; i++)
+            for (int i = 0; i < chunkCount; i++)
             {
-                int wavex = WavePixPer * i;
-                if (i == WaveCan - 1)
-                    WavePixPer = pixLen - wavex;
+                int wavex = chunkWidth * i;
+                if (i == chunkCount - 1)
+                    chunkWidth = pixLen - wavex;
 
                 Rectangle rect = new Rectangle();
-                rect.Width = WavePixPer;
+                rect.Width = chunkWidth;
                 rect.Height = ActualHeight;
                 rect.Margin = new Thickness(wavex, 0, 0, 0);
                 rect.HorizontalAlignment = HorizontalAlignment.Left;
