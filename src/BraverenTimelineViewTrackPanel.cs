@@ -238,11 +238,11 @@ namespace Braveren.AppFramework.WPF
                 viewport.Width = 0;
             }
 
-            bool changed = true;
-            changed &= DoubleUtil.AreClose(viewport, _ScrollData.Viewport);
-            changed &= DoubleUtil.AreClose(extent, _ScrollData.Extent);
-            changed &= DoubleUtil.AreClose(offset, _ScrollData.Offset);
-            if (!changed)
+            bool unchanged = true;
+            unchanged &= DoubleUtil.AreClose(viewport, _ScrollData.Viewport);
+            unchanged &= DoubleUtil.AreClose(extent, _ScrollData.Extent);
+            unchanged &= DoubleUtil.AreClose(offset, _ScrollData.Offset);
+            if (!unchanged)
             {
                 _ScrollData.Viewport = viewport;
                 _ScrollData.Extent = extent;
