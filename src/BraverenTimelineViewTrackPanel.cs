@@ -88,7 +88,7 @@ namespace Braveren.AppFramework.WPF
             UpdateScrollData(constraint, _ScrollData.Extent, _ScrollData.Offset);
             CalcVisibleParams( ItemsList );
             int indexRel = VisibleIndexStart;
-            int maxDelta = VisibleIndexStart;
+            int itemIndex = VisibleIndexStart;
 
             int childrenIndex, arrangeIndexEnd = VisibleIndexEnd;
             GeneratorPosition startPos = generator.GeneratorPositionFromIndex(indexRel);
@@ -98,7 +98,7 @@ namespace Braveren.AppFramework.WPF
             UIElement child;
             using (generator.StartAt(startPos, GeneratorDirection.Forward, true))
             {
-                while (maxDelta <= arrangeIndexEnd)
+                while (itemIndex <= arrangeIndexEnd)
                 {
                     child = generator.GenerateNext(out newlyRealized) as UIElement;
                     if (newlyRealized)
@@ -122,7 +122,7 @@ namespace Braveren.AppFramework.WPF
                     Size childDesiredSize = child.DesiredSize;
                     maxHeight = Math.Max(maxHeight, childDesiredSize.Height);
 
-                    maxDelta++;
+                    itemIndex++;
                     childrenIndex++;
                 }
             }
