@@ -153,9 +153,8 @@ namespace Braveren.AppFramework.WPF
             if (width > 0 && height > 0)
             {
                 Int32 stride = bd.Stride;
-                IntPtr ptr = new IntPtr(pixels.ToInt64());
 
-                _bitmapSource = BitmapSource.Create(width, height, 96, 96, pixelFormat, null, ptr, bd.BufferSize, stride);
+                _bitmapSource = BitmapSource.Create(width, height, 96, 96, pixelFormat, null, pixels, bd.BufferSize, stride);
                 _bitmapSource.Freeze();
             }
             else 
