@@ -41,7 +41,7 @@ namespace Braveren.AppFramework.WPF
 		/// Handlers are not serialized, and the add and remove accessors lock on the instance.
 		/// </summary>
 		[NonSerialized]
-		private PropertyChangedEventHandler bp;
+		private PropertyChangedEventHandler _propertyChanged;
 		/// <summary>
 		/// Occurs when a Option property value changes.
 		/// </summary>
@@ -50,12 +50,12 @@ namespace Braveren.AppFramework.WPF
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				bp += value;
+				_propertyChanged += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				bp -= value;
+				_propertyChanged -= value;
 			}
 		}
 		#endregion
@@ -88,9 +88,9 @@ namespace Braveren.AppFramework.WPF
 		/// </summary>
 		private void NotifyPropertyChanged(string info)
 		{
-			if (!(bp == null))
+			if (!(_propertyChanged == null))
 			{
-				this.bp(this, new PropertyChangedEventArgs("IsSelected"));
+				this._propertyChanged(this, new PropertyChangedEventArgs("IsSelected"));
 			}
 		}
 		#endregion
@@ -145,7 +145,7 @@ namespace Braveren.AppFramework.WPF
 		#region INotifyPropertyChanged Member
 
 		[NonSerialized]
-		private PropertyChangedEventHandler bq;
+		private PropertyChangedEventHandler _propertyChanged;
 		/// <summary>
 		/// Occurs when a OptionSet property value changes.
 		/// </summary>
@@ -154,12 +154,12 @@ namespace Braveren.AppFramework.WPF
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				bq += value;
+				_propertyChanged += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				bq -= value;
+				_propertyChanged -= value;
 			}
 		}
 		#endregion
@@ -252,9 +252,9 @@ namespace Braveren.AppFramework.WPF
 		#region Helpers
 		private void NotifyPropertyChanged(string info)
 		{
-			if (!(bq == null))
+			if (!(_propertyChanged == null))
 			{
-				this.bq(this, new PropertyChangedEventArgs("IsSelected"));
+				this._propertyChanged(this, new PropertyChangedEventArgs("IsSelected"));
 			}
 		}
 		/// <summary>
