@@ -31,9 +31,7 @@ namespace Braveren.AppFramework.WPF
             if (!IsDpiIndependent || !(Source is BitmapSource))
                 return base.MeasureOverride(constraint);
 
-            var imageSize = CalcDpiIndependentSize(constraint);
-
-            return imageSize;
+            return CalcDpiIndependentSize(constraint);
         }
 
         #endregion MeasureOverride
@@ -45,9 +43,7 @@ namespace Braveren.AppFramework.WPF
             if (!IsDpiIndependent || !(Source is BitmapSource))
                 return base.ArrangeOverride(arrangeSize);
 
-            var imageSize = CalcDpiIndependentSize(arrangeSize);
-
-            return imageSize;
+            return CalcDpiIndependentSize(arrangeSize);
         }
 
         #endregion ArrangeOverride

@@ -24,8 +24,7 @@ namespace Braveren.AppFramework.WPF {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
       if (!(parameter is string)) return Binding.DoNothing;
       var d = double.Parse((string)parameter, System.Globalization.CultureInfo.InvariantCulture);
-      var res=power((double)value, d);
-      return res;
+      return power((double)value, d);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
