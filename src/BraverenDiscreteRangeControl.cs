@@ -204,7 +204,6 @@ namespace Braveren.AppFramework.WPF
         {
             if (mPanel != null)
             {
-                double selectedValue = Value;
                 foreach (BraverenDiscreteRangeControlItem item in mPanel.Children)
                 {
                     item.IsInMouseOverRangeValue = mMouseOverValue != double.NaN && item.RangeValue <= mMouseOverValue;
