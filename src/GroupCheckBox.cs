@@ -20,7 +20,7 @@ namespace Braveren.AppFramework.WPF {
       set { SetValue(SelectionModeProperty, value); }
     }
     public object SelectionGroup {
-      get { return (object)GetValue(SelectionGroupProperty); }
+      get { return GetValue(SelectionGroupProperty); }
       set { SetValue(SelectionGroupProperty, value); }
     }
 
