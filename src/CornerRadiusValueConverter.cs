@@ -11,13 +11,13 @@ namespace Braveren.AppFramework.WPF
         {
             if (parameter != null)
             {
-                CornerRadiusValueConverterParam converter = (CornerRadiusValueConverterParam)parameter;
+                CornerRadiusValueConverterParam incomeParam = (CornerRadiusValueConverterParam)parameter;
                 CornerRadius incomeRadius = (CornerRadius)value;
                 CornerRadius cr = new CornerRadius(0d);
-                if ((converter & CornerRadiusValueConverterParam.TopLeft) != 0) cr.TopLeft = incomeRadius.TopLeft;
-                if ((converter & CornerRadiusValueConverterParam.TopRight) != 0) cr.TopRight = incomeRadius.TopRight;
-                if ((converter & CornerRadiusValueConverterParam.BottomLeft) != 0) cr.BottomLeft = incomeRadius.BottomLeft;
-                if ((converter & CornerRadiusValueConverterParam.BottomRight) != 0) cr.BottomRight = incomeRadius.BottomRight;
+                if ((incomeParam & CornerRadiusValueConverterParam.TopLeft) != 0) cr.TopLeft = incomeRadius.TopLeft;
+                if ((incomeParam & CornerRadiusValueConverterParam.TopRight) != 0) cr.TopRight = incomeRadius.TopRight;
+                if ((incomeParam & CornerRadiusValueConverterParam.BottomLeft) != 0) cr.BottomLeft = incomeRadius.BottomLeft;
+                if ((incomeParam & CornerRadiusValueConverterParam.BottomRight) != 0) cr.BottomRight = incomeRadius.BottomRight;
 
                 return cr;
 
