@@ -12,7 +12,7 @@ namespace Braveren.AppFramework.WPF
 	/// This is comes in use when drawing the connection lines in a TreeView.
 	/// </summary>
 	/// <remarks>
-	/// This is generally not used by casing applications.
+	/// This is generally not used by calling applications.
 	/// </remarks>
 	[ValueConversion(typeof(TreeViewItem), typeof(double))]
 	public class HierarchicalToDoubleConverter : IValueConverter
